@@ -1,0 +1,15 @@
+using System;
+
+namespace Scope.MLog.Installer.Forms.Exceptions
+{
+    /// <summary>
+    /// The message passed in becomes the Message of the exception.
+    /// </summary>
+    public class FileExtensionNotSupported : Exception
+    {
+        public FileExtensionNotSupported(string message) : base(message)
+        {
+
+        }
+    }
+}
