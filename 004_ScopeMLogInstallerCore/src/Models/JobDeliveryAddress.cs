@@ -6,8 +6,8 @@ namespace Scope.MLog.Installer.Core.Models
         public string Name { get; set; }
         public string Address { get; set; }
         public string MobileNo { get; set; }
-        public double? Latitude { get; set; }
-        public double? Longitude { get; set; }
+        public decimal? Latitude { get; set; }
+        public decimal? Longitude { get; set; }
 
         /// <summary>
         /// The coordinates as text, or null when the address has none.
