@@ -1,5 +1,4 @@
 using Xamarin.Forms.Xaml;
-using Scope.MLog.Installer.Core.ViewModels;
 
 namespace Scope.MLog.Installer.Forms.Controls
 {

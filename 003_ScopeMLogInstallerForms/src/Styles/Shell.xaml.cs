@@ -1,10 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using XamForms.Controls;
-using Scope.MLog.Installer.Forms.Assets;
 using Scope.MLog.Installer.Forms.Controls;
-using Scope.MLog.Installer.Forms.Helpers;
-using Scope.MLog.Installer.Forms.Extentions;
 
 namespace Scope.MLog.Installer.Forms.Styles
 {

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Scope.MLog.Api;
-using Scope.MLog.Installer.Forms.Controls.Popup;
 using Scope.MLog.Installer.Forms.Services.Notification;
 using Scope.MLog.Installer.Forms.Services.Routing;
 using Scope.MLog.Installer.Resources;

@@ -11,7 +11,6 @@ using Scope.MLog.Api.Progress;
 using Scope.MLog.Installer.Core;
 using Scope.MLog.Installer.Core.Models;
 using Scope.MLog.Installer.Forms.Controls;
-using Scope.MLog.Installer.Forms.Controls.Popup;
 using Scope.MLog.Installer.Forms.Exceptions;
 using Scope.MLog.Installer.Forms.Models;
 using Scope.MLog.Installer.Forms.Services;

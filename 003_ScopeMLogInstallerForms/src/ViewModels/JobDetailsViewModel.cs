@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Scope.MLog.Api;
-using Scope.MLog.Installer.Core.Enums;
 using Scope.MLog.Installer.Core.Models;
 using Scope.MLog.Installer.Core.Models.Enum;
 using Scope.MLog.Installer.Forms.Controls;

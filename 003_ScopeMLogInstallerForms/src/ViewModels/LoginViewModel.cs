@@ -149,7 +149,7 @@ namespace Scope.MLog.Installer.Forms.ViewModels
                     Username = username;
                     Password = decryptedPassword;
                     await LoginWithCredentials(true);
-                });
+                }, _ => { });
             }
         }
 

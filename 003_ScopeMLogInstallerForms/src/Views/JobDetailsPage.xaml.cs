@@ -1,7 +1,4 @@
 using Newtonsoft.Json;
-using Scope.MLog.Api.Controller;
-using Scope.MLog.Api.Model;
-using Scope.MLog.Api.Model.JobDetail;
 using Scope.MLog.Installer.Forms.Controls;
 using Scope.MLog.Installer.Forms.ViewModels;
 using System;

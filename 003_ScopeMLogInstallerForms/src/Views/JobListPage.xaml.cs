@@ -50,7 +50,7 @@ namespace Scope.MLog.Installer.Forms.Views
             //If search a value previously searched, don't call the search again
             if (string.IsNullOrEmpty(text) && !isRepeatedSearchAction)
             {
-                await this.ViewModel.LoadData(resetPageIndex: true);
+                await this.ViewModel.LoadData(0, true);
             }
         }
     }

@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using Scope.MLog.Installer.Forms.Pages;
 using Xamarin.Forms;
 
 namespace Scope.MLog.Installer.Forms.Services.Routing

@@ -2,7 +2,6 @@ using Scope.MLog.Api;
 using Scope.MLog.Api.Exceptions;
 using Scope.MLog.Installer.Core.Models.Enum;
 using Scope.MLog.Installer.Forms.Controls;
-using Scope.MLog.Installer.Forms.Helpers;
 using Scope.MLog.Installer.Forms.Models;
 using Scope.MLog.Installer.Forms.Services.LocalStorage;
 using Scope.MLog.Installer.Forms.Services.Routing;

@@ -7,7 +7,6 @@ using Scope.MLog.Api;
 using Scope.MLog.Api.Exceptions;
 using Scope.MLog.Installer.Core.Models;
 using Scope.MLog.Installer.Forms.Controls;
-using Scope.MLog.Installer.Forms.Services.Navigation;
 using Scope.MLog.Installer.Resources;
 using Xamarin.Forms;
 

@@ -1,6 +1,3 @@
-using Scope.MLog.Installer.Core.ViewModels.Wizard;
-using Scope.MLog.Installer.Forms.Helpers;
-using Scope.MLog.Installer.Forms.StyleSheets;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
