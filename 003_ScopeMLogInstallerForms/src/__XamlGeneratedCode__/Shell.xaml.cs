@@ -289,11 +289,8 @@ namespace __XamlGeneratedCode__ {
 			{
 				foreach (object parent in parentValues)
 				{
-					ResourceDictionary resources = parent as ResourceDictionary;
-					// Providers whose resources were never created are skipped rather than forcing
-					// an empty dictionary into existence.
-					if (resources == null && parent is IResourcesProvider provider && provider.IsResourcesCreated)
-						resources = provider.Resources;
+					// A dictionary is used directly, a visual element through its Resources.
+					ResourceDictionary resources = parent as ResourceDictionary ?? (parent as VisualElement)?.Resources;
 					if (resources != null && resources.TryGetValue(key, out object value))
 						return value;
 				}
