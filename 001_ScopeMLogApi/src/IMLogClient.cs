@@ -22,7 +22,8 @@ namespace Scope.MLog.Api
         void Logout();
         Task RefreshSelf();
         /// <summary>
-        /// skip is sent as the page index, not as a count of items to skip.
+        /// skip is a count of items to skip; it is sent as the index of the page of top items that
+        /// starts there, rounded up, so a count past a short last page asks for the empty page after it.
         /// </summary>
         Task<List<Job>> GetInstallerJobs(JobStatus[] statuses = null, DateTime? scheduledFrom = null, DateTime? scheduledTo = null, int skip = 0, int top = 20, string search = "");
         Task<List<Job>> GetInstallerJobsDetailed(JobStatus[] statuses = null, DateTime? scheduledFrom = null, DateTime? scheduledTo = null, int skip = 0, int top = 500);

@@ -367,9 +367,9 @@ namespace Scope.MLog.Api
 
             string filter = GetJobsFilter(statuses, scheduledFrom, scheduledTo);
 
-            // Page index and page size are sent as given. The search text is appended without URL
-            // escaping.
-            string url = $"installer/jobs?pageIndex={skip}&$pageSize={top}{filter}";
+            // The item count to skip is sent as the index of the page that starts there. The search
+            // text is appended without URL escaping.
+            string url = $"installer/jobs?pageIndex={(skip + top - 1) / top}&$pageSize={top}{filter}";
             url = !string.IsNullOrEmpty(search) ? url + $"&search={search}" : url;
 
             return await Execute<List<Job>>(HttpMethod.Get, url);
@@ -381,7 +381,7 @@ namespace Scope.MLog.Api
 
             var filter = GetJobsFilter(statuses, scheduledFrom, scheduledTo);
 
-            var url = $"installer/jobs/detailed?pageIndex={skip}&$pageSize={top}{filter}";
+            var url = $"installer/jobs/detailed?pageIndex={(skip + top - 1) / top}&$pageSize={top}{filter}";
 
             return await Execute<List<Job>>(HttpMethod.Get, url);
         }

@@ -76,6 +76,12 @@ namespace PanCardView
 
         void OnSelectedItemChanged()
         {
+            // A carousel with items always has one selected: clearing the selection selects the item at the index.
+            if (SelectedItem == null && SelectedIndex >= 0 && SelectedIndex < Count)
+            {
+                SelectedItem = ItemsSource[SelectedIndex];
+                return;
+            }
             var index = SelectedItem == null || ItemsSource == null ? -1 : ItemsSource.IndexOf(SelectedItem);
             if (index < 0) return;
             SelectedIndex = index;

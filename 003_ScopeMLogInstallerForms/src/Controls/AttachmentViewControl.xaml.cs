@@ -13,6 +13,10 @@ namespace Scope.MLog.Installer.Forms.Controls
         public AttachmentViewControl()
         {
             InitializeComponent();
+            // The image tiles and the document rows are built in code for each item.
+            BindableLayout.SetItemTemplate(ImageList, new DataTemplate(LoadDataTemplate));
+            BindableLayout.SetItemTemplate(DocumentList, new DataTemplate(() =>
+                new AttachmentItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate()));
         }
 
         /// <summary>

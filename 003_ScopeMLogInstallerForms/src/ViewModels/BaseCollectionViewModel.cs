@@ -116,9 +116,11 @@ namespace Scope.MLog.Installer.Forms.ViewModels
                     SnackBar.Error(AppResources.ErrorLoadingData);
             }
 
-            // Reached on success and on caught errors, so both indicators always reset.
+            // Reached on success and on caught errors, so both indicators always reset, and the
+            // flag a search or scan sets lets the threshold load the next page again.
             IsBusy = false;
             IsRefreshing = false;
+            PreEventRemainingItemsThreshold = false;
         }
     }
 }

@@ -32,6 +32,12 @@ namespace Scope.MLog.Installer.Forms.ViewModels
 
         public DashboardViewModel()
         {
+            // Logout sends "ResetData": the next user must not see these counts or this next job.
+            MessagingCenter.Subscribe<AppShellViewModel>(this, "ResetData", sender =>
+            {
+                NextJob = null;
+                ScheduledJobs = CompletedJobs = InvalidJobs = VerifiedJobs = PendingSyncJobs = FailedSyncJobs = null;
+            });
             // Any sender of "DashboardRefresh" reloads the whole dashboard, including sync counts.
             MessagingCenter.Subscribe<BaseViewModel>(this, "DashboardRefresh", async (sender) =>
             {

@@ -28,6 +28,16 @@ namespace Scope.MLog.Installer.Forms.ViewModels
             {
                 await SetDateFilter((DateFilterOptions)Enum.Parse(typeof(DateFilterOptions), index));
             });
+            // Logout sends "ResetData": the next user must not see this list or its search. Busy
+            // while clearing, so the emptied search bar does not reload the list.
+            MessagingCenter.Subscribe<AppShellViewModel>(this, "ResetData", sender =>
+            {
+                IsBusy = true;
+                Search = "";
+                Items.Clear();
+                DataLoaded = false;
+                IsBusy = false;
+            });
             // Subscribes for the lifetime of this instance; no unsubscribe appears here.
             MessagingCenter.Subscribe<BaseViewModel, BarcodeResultModel>(this, "BarcodeScanned", async (sender, args) =>
             {

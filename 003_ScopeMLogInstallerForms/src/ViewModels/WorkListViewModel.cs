@@ -141,6 +141,17 @@ namespace Scope.MLog.Installer.Forms.ViewModels
 
         public WorkListViewModel()
         {
+            // Logout sends "ResetData": the next user must not see this list or its search. Busy
+            // while clearing, so the emptied search bar does not reload the list.
+            MessagingCenter.Subscribe<AppShellViewModel>(this, "ResetData", sender =>
+            {
+                IsBusy = true;
+                Search = "";
+                Items.Clear();
+                Jobs = null;
+                DataLoaded = false;
+                IsBusy = false;
+            });
             // Scan results arrive by message rather than a return value from the modal scanner
             // page.
             MessagingCenter.Subscribe<BaseViewModel, BarcodeResultModel>(this, "BarcodeScanned", async (sender, args) => 
