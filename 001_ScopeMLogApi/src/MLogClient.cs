@@ -139,7 +139,7 @@ namespace Scope.MLog.Api
 
                 var uri = $"{Enviroment.API}/{url}";
                 var request = new HttpRequestMessage(HttpMethod.Get, uri);
-                var response = await _httpClient.SendAsync(request, cancellationToken);
+                var response = await client.SendAsync(request, cancellationToken);
 
                 response.EnsureSuccessStatusCode();
                 return await response.Content.ReadAsStreamAsync();
