@@ -5,6 +5,57 @@ namespace Scope.MLog.Installer.Droid {
 	
 	public partial class Resource {
 		
+		public partial class Drawable {
+			
+			// aapt resource value: 0x7f080000
+			public const int marker = 2131230720;
+			
+			// aapt resource value: 0x7f080001
+			public const int marker_green = 2131230721;
+			
+			// aapt resource value: 0x7f080002
+			public const int notification_icon = 2131230722;
+			
+			static Drawable() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Drawable() {
+			}
+		}
+		
+		public partial class Id {
+			
+			// aapt resource value: 0x7f0a0000
+			public const int InfoWindowSubtext = 2131361792;
+			
+			// aapt resource value: 0x7f0a0001
+			public const int InfoWindowSubtitle = 2131361793;
+			
+			// aapt resource value: 0x7f0a0002
+			public const int InfoWindowTitle = 2131361794;
+			
+			static Id() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Id() {
+			}
+		}
+		
+		public partial class Layout {
+			
+			// aapt resource value: 0x7f0d0000
+			public const int ExploreCustomInfoWindow = 2131558400;
+			
+			static Layout() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Layout() {
+			}
+		}
+		
 		public partial class Styleable {
 			
 			public static int[] ActionBar = new int[] {

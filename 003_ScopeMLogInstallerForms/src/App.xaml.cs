@@ -62,6 +62,6 @@ namespace Scope.MLog.Installer.Forms
         /// <summary>
         /// A resource of the application's dictionaries (styles and converters) by its key.
         /// </summary>
-        public static object Resource(string key) => Current.Resources[key];
+        public static object Resource(string key) => Current.Resources.TryGetValue(key, out var value) ? value : null;
     }
 }

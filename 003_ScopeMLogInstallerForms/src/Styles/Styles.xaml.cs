@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+
+namespace Scope.MLog.Installer.Forms.Styles
+{
+    /// <summary>
+    /// Compiled with the app, so the dictionaries it merges by file name are found beside it.
+    /// </summary>
+    public partial class AllStyles : ResourceDictionary
+    {
+        public AllStyles()
+        {
+            InitializeComponent();
+        }
+    }
+}
