@@ -43,6 +43,22 @@ namespace Xamarin.Forms
         public ExportRendererAttribute(Type handler, Type target) : base(handler, target) { }
     }
 
+    /// <summary>
+    /// The app's private storage (Forms keeps its image cache there), a folder of the device.
+    /// </summary>
+    sealed class AppStorage : IIsolatedStorageFile
+    {
+        static string Full(string path) => Path.Combine(Xamarin.Essentials.DeviceStorage.Folder, "isolated", path);
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
+            Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
+    }
+
     sealed class AndroidPlatformServices : IPlatformServices
     {
         static readonly HttpClient http = new HttpClient();
@@ -64,7 +80,7 @@ namespace Xamarin.Forms
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) =>
             new SizeRequest(new Size(Math.Min(widthConstraint, 100), Math.Min(heightConstraint, 40)));
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => http.GetStreamAsync(uri, cancellationToken);
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("This device has no isolated storage.");
+        public IIsolatedStorageFile GetUserStoreForApplication() => new AppStorage();
         public void OpenUriAction(Uri uri) => Console.WriteLine($"[uri] open {uri}");
         public void QuitApplication() => Console.WriteLine("[app] quit");
         public void StartTimer(TimeSpan interval, Func<bool> callback) => MainThreadDispatcher.StartTimer(interval, callback);

@@ -1,0 +1,132 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using Scope.MLog.Api;
+using Scope.MLog.Installer.Droid;
+using Scope.MLog.Installer.Forms;
+using Scope.MLog.Installer.Forms.Controls;
+using Scope.MLog.Installer.Forms.ViewModels;
+using Scope.MLog.Installer.Forms.Views;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+using Main = Xamarin.Forms.Platform.Android.MainThreadDispatcher;
+
+namespace Scope.MLog.Installer.Tests
+{
+    /// <summary>
+    /// Every route of the app MainActivity starts opens its page, built from its XAML with its
+    /// resources, converters and item templates.
+    /// </summary>
+    [Collection(MLogServerFixture.Collection)]
+    public sealed class RoutesTests : IAsyncLifetime
+    {
+        public RoutesTests(MLogServerFixture fixture)
+        {
+            fixture.Server.Reload();
+        }
+
+        public async Task InitializeAsync()
+        {
+            DeviceStorage.Folder = Path.Combine(Path.GetTempPath(), "mlog-routes-" + Guid.NewGuid().ToString("N"));
+            Session.Instance.ClearToken();
+            new Instrumentation().StartActivitySync(new Intent(Android.App.Application.Context, typeof(MainActivity)));
+            Assert.True(await Until(() => Route == "//login"));
+        }
+
+        public Task DisposeAsync() => Task.CompletedTask;
+
+        static string Route => Shell.Current.CurrentState.Location.ToString();
+
+        static Task<bool> Until(Func<bool> condition) => Main.UntilAsync(condition, TimeSpan.FromSeconds(15));
+
+        static Page Shown => Shell.Current.Navigation.ModalStack.LastOrDefault() ?? Shell.Current.CurrentPage;
+
+        /// <summary>
+        /// Goes to the route and waits until its page has appeared and finished loading.
+        /// </summary>
+        static async Task<T> Open<T>(string route) where T : Page
+        {
+            await Main.InvokeAsync(() => Shell.Current.GoToAsync(route));
+            Assert.True(await Until(() => Shown is T && !((BaseViewModel)Shown.BindingContext).IsBusy));
+            await Main.WaitIdleAsync();
+            return (T)Shown;
+        }
+
+        /// <summary>
+        /// Builds each item of every list on the page through the list's item template, as the
+        /// renderer does when it shows the list; a template that names a missing resource throws.
+        /// </summary>
+        static Task<int> BuildItems(Page page) => Main.InvokeAsync(() =>
+        {
+            int built = 0;
+            foreach (var list in page.LogicalChildren.OfType<Element>().SelectMany(Descendants).OfType<ItemsView>())
+            {
+                foreach (var item in (list.ItemsSource as IEnumerable)?.Cast<object>() ?? Enumerable.Empty<object>())
+                {
+                    var groups = list is GroupableItemsView grouped && grouped.IsGrouped ? ((IEnumerable)item).Cast<object>() : new[] { item };
+                    foreach (var entry in groups)
+                    {
+                        var template = list.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(entry, list) : list.ItemTemplate;
+                        var view = (View)template.CreateContent();
+                        view.BindingContext = entry;
+                        built++;
+                    }
+                }
+            }
+            // A layout bound to a list builds its children itself.
+            foreach (var layout in page.LogicalChildren.OfType<Element>().SelectMany(Descendants).OfType<Layout<View>>())
+            {
+                var items = (BindableLayout.GetItemsSource(layout) as IEnumerable)?.Cast<object>().Count() ?? 0;
+                Assert.Equal(items, items == 0 ? 0 : layout.Children.Count);
+                built += items;
+            }
+            return built;
+        });
+
+        static System.Collections.Generic.IEnumerable<Element> Descendants(Element element) =>
+            new[] { element }.Concat(element.LogicalChildren.SelectMany(Descendants));
+
+        [Fact]
+        public async Task EveryRouteOpensItsPage()
+        {
+            var login = await Main.InvokeAsync(() => App.Resolve<LoginViewModel>());
+            await Main.InvokeAsync(() =>
+            {
+                login.Username = "installer";
+                login.Password = "installer123";
+                login.LoginWithCredentialsCommand.Execute(null);
+            });
+            Assert.True(await Until(() => Route.StartsWith("//main")));
+
+            await Open<DashboardPage>("//main/dashboard");
+            await Open<SynchronizedJobListPage>("syncJobList");
+            Assert.True(await BuildItems(await Open<WorkListPage>("//main/work")) > 0);
+            Assert.True(await BuildItems(await Open<JobListPage>("//main/jobs")) > 0);
+            await Open<JobSchedulePage>("jobSchedule");
+            await Open<JobListPage>("//main/jobs");
+
+            var details = await Open<JobDetailsPage>("jobDetails?jobId=2");
+            var job = (JobDetailsViewModel)details.BindingContext;
+            Assert.Equal("J-0002", job.Item.JobNo);
+            Assert.True(await Until(() => job.AttachedImages?.Count == 1));
+            Assert.Equal(1, await BuildItems(details));
+            await Main.InvokeAsync(() => job.OpenGalleryCommand.Execute(job.AttachedImages[0]));
+            Assert.True(await Until(() => Shown is ImageGalleryControl));
+            await Main.InvokeAsync(() => Shell.Current.Navigation.PopModalAsync());
+
+            await Main.InvokeAsync(() => job.OpenMapCommand.Execute(null));
+            Assert.True(await Until(() => Shown is JobDetailsMapPage && ((JobDetailsMapViewModel)Shown.BindingContext).Job?.JobNo == "J-0002"));
+
+            await Open<WorkListPage>("//main/work");
+            await Open<JobWizardPage>("jobWizard?jobId=12");
+            var scanner = (JobListViewModel)(await Open<JobListPage>("//main/jobs")).BindingContext;
+            await Main.InvokeAsync(() => scanner.OpenBarcodeScanerCommand.Execute(null));
+            Assert.True(await Until(() => Shown is BarcodeScannerPage));
+        }
+    }
+}
