@@ -2,21 +2,16 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Android.App;
-using Android.Content;
 using Scope.MLog.Api;
 using Scope.MLog.Installer.Core;
 using Scope.MLog.Installer.Core.Models;
 using Scope.MLog.Installer.Core.Models.Enum;
-using Scope.MLog.Installer.Droid;
 using Scope.MLog.Installer.Forms;
 using Scope.MLog.Installer.Forms.Services.LocalStorage;
 using Scope.MLog.Installer.Forms.Services.Synchronization;
 using Scope.MLog.Installer.Forms.Utility;
 using Scope.MLog.Installer.LocalStore.Entities;
 using Xamarin.Essentials;
-using Xamarin.Forms;
-using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace Scope.MLog.Installer.Tests
@@ -39,11 +34,7 @@ namespace Scope.MLog.Installer.Tests
 
         public async Task InitializeAsync()
         {
-            DeviceStorage.Folder = Path.Combine(Path.GetTempPath(), "mlog-forms-" + Guid.NewGuid().ToString("N"));
-            Session.Instance.ClearToken();
-            new Instrumentation().StartActivitySync(new Intent(Android.App.Application.Context, typeof(MainActivity)));
-            // Signed in once the start has settled on the login page.
-            Assert.True(await MainThreadDispatcher.UntilAsync(() => Shell.Current?.CurrentState?.Location?.ToString() == "//login", TimeSpan.FromSeconds(15)));
+            await StartedApp.StartAsync();
             client = App.Resolve<IMLogClient>();
             jobs = App.Resolve<ILocalJobService>();
             attachments = App.Resolve<ILocalAttachmentService>();

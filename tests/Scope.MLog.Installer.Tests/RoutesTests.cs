@@ -1,20 +1,14 @@
 using System;
 using System.Collections;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Android.App;
-using Android.Content;
-using Scope.MLog.Api;
-using Scope.MLog.Installer.Droid;
-using Scope.MLog.Installer.Forms;
 using Scope.MLog.Installer.Forms.Controls;
 using Scope.MLog.Installer.Forms.ViewModels;
 using Scope.MLog.Installer.Forms.Views;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
 using Main = Xamarin.Forms.Platform.Android.MainThreadDispatcher;
+using static Scope.MLog.Installer.Tests.StartedApp;
 
 namespace Scope.MLog.Installer.Tests
 {
@@ -30,32 +24,9 @@ namespace Scope.MLog.Installer.Tests
             fixture.Server.Reload();
         }
 
-        public async Task InitializeAsync()
-        {
-            DeviceStorage.Folder = Path.Combine(Path.GetTempPath(), "mlog-routes-" + Guid.NewGuid().ToString("N"));
-            Session.Instance.ClearToken();
-            new Instrumentation().StartActivitySync(new Intent(Android.App.Application.Context, typeof(MainActivity)));
-            Assert.True(await Until(() => Route == "//login"));
-        }
+        public Task InitializeAsync() => StartedApp.StartAsync();
 
         public Task DisposeAsync() => Task.CompletedTask;
-
-        static string Route => Shell.Current.CurrentState.Location.ToString();
-
-        static Task<bool> Until(Func<bool> condition) => Main.UntilAsync(condition, TimeSpan.FromSeconds(15));
-
-        static Page Shown => Shell.Current.Navigation.ModalStack.LastOrDefault() ?? Shell.Current.CurrentPage;
-
-        /// <summary>
-        /// Goes to the route and waits until its page has appeared and finished loading.
-        /// </summary>
-        static async Task<T> Open<T>(string route) where T : Page
-        {
-            await Main.InvokeAsync(() => Shell.Current.GoToAsync(route));
-            Assert.True(await Until(() => Shown is T && !((BaseViewModel)Shown.BindingContext).IsBusy));
-            await Main.WaitIdleAsync();
-            return (T)Shown;
-        }
 
         /// <summary>
         /// Builds each item of every list on the page through the list's item template, as the
@@ -94,14 +65,7 @@ namespace Scope.MLog.Installer.Tests
         [Fact]
         public async Task EveryRouteOpensItsPage()
         {
-            var login = await Main.InvokeAsync(() => App.Resolve<LoginViewModel>());
-            await Main.InvokeAsync(() =>
-            {
-                login.Username = "installer";
-                login.Password = "installer123";
-                login.LoginWithCredentialsCommand.Execute(null);
-            });
-            Assert.True(await Until(() => Route.StartsWith("//main")));
+            await StartedApp.SignInAsync();
 
             await Open<DashboardPage>("//main/dashboard");
             await Open<SynchronizedJobListPage>("syncJobList");

@@ -1,0 +1,102 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Scope.MLog.Installer.Core.Extensions;
+using Scope.MLog.Installer.Forms;
+using Scope.MLog.Installer.Forms.ViewModels;
+using Scope.MLog.Installer.Forms.Views;
+using Scope.MLog.Api;
+using Xunit;
+using static Scope.MLog.Installer.Tests.StartedApp;
+
+namespace Scope.MLog.Installer.Tests
+{
+    /// <summary>
+    /// The job list's pages as the user scrolls, after a search, and across a change of user.
+    /// </summary>
+    [Collection(MLogServerFixture.Collection)]
+    public sealed class JobListPagingTests : IAsyncLifetime
+    {
+        public JobListPagingTests(MLogServerFixture fixture)
+        {
+            fixture.Server.Reload();
+        }
+
+        public Task InitializeAsync() => StartedApp.StartAsync();
+
+        public Task DisposeAsync() => Task.CompletedTask;
+
+        static async Task<JobListViewModel> ThisWeek()
+        {
+            var list = (JobListViewModel)(await Open<JobListPage>("//main/jobs")).BindingContext;
+            await Run(list.DateFilterCommand, "ThisWeek");
+            return list;
+        }
+
+        /// <summary>
+        /// Reaches the end of the list until no page adds a job.
+        /// </summary>
+        static async Task ScrollToTheEnd(JobListViewModel list)
+        {
+            for (int shown = -1; shown != list.Items.Count;)
+            {
+                shown = list.Items.Count;
+                await Run(list.RemainingItemsThresholdReachedCommand);
+            }
+        }
+
+        [Fact]
+        public async Task ScrollingShowsEveryJobOfTheWeekOnce()
+        {
+            await SignInAsync();
+            var list = await ThisWeek();
+            var monday = DateTime.Now.FirstDayOfWeek(DayOfWeek.Monday).Date;
+            var week = await App.Resolve<IMLogClient>().GetInstallerJobsDetailed(null, monday.ToUniversalTime(), monday.AddDays(7).AddSeconds(-1).ToUniversalTime());
+            Assert.True(week.Count > 20);
+            Assert.Equal(20, list.Items.Count);
+
+            await Run(list.RemainingItemsThresholdReachedCommand);
+            Assert.Equal(Math.Min(40, week.Count), list.Items.Count);
+
+            await ScrollToTheEnd(list);
+            Assert.Equal(week.Select(j => j.Id).OrderBy(i => i), list.Items.Select(j => j.Id).OrderBy(i => i));
+        }
+
+        [Fact]
+        public async Task AfterASearchTheEndOfTheListLoadsTheNextPage()
+        {
+            await SignInAsync();
+            var list = await ThisWeek();
+            list.Search = "J-01";
+            await Run(list.SearchJobsCommand, list.Search);
+            Assert.Equal(20, list.Items.Count);
+
+            await ScrollToTheEnd(list);
+            Assert.Equal(35, list.Items.Count);
+        }
+
+        [Fact]
+        public async Task AfterLogoutTheNextUserSeesNoneOfTheFirstUsersData()
+        {
+            await SignInAsync();
+            var dashboard = (DashboardViewModel)(await Open<DashboardPage>("//main/dashboard")).BindingContext;
+            Assert.NotNull(dashboard.NextJob);
+            var work = (WorkListViewModel)(await Open<WorkListPage>("//main/work")).BindingContext;
+            Assert.NotEmpty(work.Jobs);
+            var list = await ThisWeek();
+            list.Search = "J-0002";
+            await Run(list.SearchJobsCommand, list.Search);
+            Assert.Single(list.Items);
+
+            await Run(App.Resolve<AppShellViewModel>().ExecuteLogout);
+            Assert.True(await Until(() => Route == "//login"));
+            Assert.Equal(("", 0, null, null), (list.Search, list.Items.Count, dashboard.NextJob, dashboard.ScheduledJobs));
+            Assert.Equal(("", null), (work.Search, work.Jobs));
+
+            await SignInAsync("installer2", "installer234");
+            await Open<JobListPage>("//main/jobs");
+            Assert.True(await Until(() => list.Items.Count > 0 && !list.IsBusy));
+            Assert.All(list.Items, job => Assert.Equal("J-0050", job.JobNo));
+        }
+    }
+}
