@@ -64,10 +64,23 @@ namespace Xamarin.Forms
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) =>
             new SizeRequest(new Size(Math.Min(widthConstraint, 100), Math.Min(heightConstraint, 40)));
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => http.GetStreamAsync(uri, cancellationToken);
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("This device has no isolated storage.");
+        // The app's isolated storage (Forms keeps its image cache there): isolated/ in the device folder.
+        public IIsolatedStorageFile GetUserStoreForApplication() => new DeviceIsolatedStorage();
         public void OpenUriAction(Uri uri) => Console.WriteLine($"[uri] open {uri}");
         public void QuitApplication() => Console.WriteLine("[app] quit");
         public void StartTimer(TimeSpan interval, Func<bool> callback) => MainThreadDispatcher.StartTimer(interval, callback);
+    }
+
+    sealed class DeviceIsolatedStorage : IIsolatedStorageFile
+    {
+        static string PathOf(string path) => Path.Combine(Essentials.DeviceStorage.Folder, "isolated", path);
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(PathOf(path)));
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(PathOf(path)));
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(PathOf(path)));
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult<DateTimeOffset>(File.GetLastWriteTimeUtc(PathOf(path)));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
+            Task.FromResult<Stream>(new FileStream(PathOf(path), mode, access, share));
     }
 
     sealed class AndroidDeviceInfo : DeviceInfo
