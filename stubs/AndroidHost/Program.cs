@@ -1,5 +1,5 @@
-// Stands in for the Android device and its renderer: the phone. Starts MainActivity as Android does, hands Firebase
-// a device token at first start, then reads a person's actions from standard input, one a line, and shows the screen.
+// Stands in for the Android device and its renderer: the phone. Starts MainActivity as Android does, hands Firebase a
+// device token at first start, then reads a person's actions from standard input, one a line, and shows the screen.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,28 +21,28 @@ namespace AndroidHost
 {
     public static class Program
     {
-        const string Help = @"The phone: actions from standard input, one a line (lines starting with # are skipped).
-  show                 print the screen: route, title, tabs, menu, labels, entries, buttons, lists, snackbar, busy
-  type NAME TEXT       type TEXT into the entry, editor or search bar NAME, then press the keyboard's enter key
-  tap NAME             tap a button, link, check box, swipe item or calendar day; tap #N NAME: the one in list item N
-  select N             tap item N of the page's lists (numbered from 1 across the page, as show prints them)
-  tab TITLE            tap a tab of the bottom bar
-  menu TEXT            open the flyout and tap its item TEXT (e.g. Logout), or a toolbar item
-  back                 press Android's back button
-  refresh              pull the page's list down to refresh
-  scroll-end           scroll the page's list to its end
-  offline | online     switch the network off or on
-  pick FILE            the next file the picker or camera returns
-  scan TEXT            the camera of the scanner on screen sees a code with TEXT
+        const string Help = @"The phone: actions from standard input, one a line (a line starting with # is skipped).
+  show                   print the screen: route, title, tabs, menu, labels, entries, buttons, lists, snackbar, busy
+  type NAME TEXT         type TEXT into the entry, editor or search bar NAME, then press the keyboard's enter key
+  tap NAME               tap a button, link <...>, check box, swipe item or calendar day; tap #N NAME: the one in item N
+  select N               tap item N of the page's lists (numbered from 1 across the page, as show prints them)
+  tab TITLE              tap a tab of the bottom bar
+  menu TEXT              open the flyout and tap its item TEXT (e.g. Logout), or tap a toolbar item
+  back                   press Android's back button
+  refresh                pull the page's list down to refresh it
+  scroll-end             scroll the page's list to its end
+  offline | online       switch the device's network off or on
+  pick FILE              the next file the picker or the camera returns
+  scan TEXT              the camera of the scanner on screen sees a code with TEXT
   finger ok|fail|cancel  how the finger answers fingerprint prompts from now on
-  push TITLE|BODY      a Firebase message arrives (push BODY: a data-only message)
-  marker N             tap pin N of the map on screen
-  wait MS              wait MS milliseconds, then until the app is idle
+  push TITLE|BODY        a Firebase message arrives (push BODY: a message with data only)
+  marker N               tap pin N of the map on screen
+  wait MS                wait MS milliseconds, then until the app is idle
   help | quit
-NAME is an AutomationId, x:Name, button text, placeholder, link text, or for an icon button the command it is bound
-to (show prints it). After each action the screen is printed when it changed (--quiet: only on show).
-Flags: --device DIR (the device's storage folder, also MLOG_DEVICE_DIR), --clean (empty it first),
---finger ok|fail|cancel (the finger's answer from the start), --quiet.";
+NAME is an AutomationId, x:Name, button text, placeholder or link text, or for an icon button the command it is bound
+to, as show prints them; case and spaces don't matter. After each action the screen is printed when it changed.
+Flags: --device DIR (the device's storage folder; also the variable MLOG_DEVICE_DIR), --clean (empty it first),
+--finger ok|fail|cancel (the finger's answer from the start), --quiet (print the screen on show only).";
 
         static string last;
         static bool quiet;
@@ -52,15 +52,12 @@ Flags: --device DIR (the device's storage folder, also MLOG_DEVICE_DIR), --clean
             var clean = false;
             for (var i = 0; i < args.Length; i++)
             {
-                switch (args[i])
-                {
-                    case "--device" when i + 1 < args.Length: DeviceStorage.Folder = Path.GetFullPath(args[++i]); break;
-                    case "--clean": clean = true; break;
-                    case "--quiet": quiet = true; break;
-                    case "--finger" when i + 1 < args.Length: Finger(args[++i]); break;
-                    case "--help": case "-h": Console.WriteLine(Help); return 0;
-                    default: Console.Error.WriteLine($"unknown flag {args[i]}\n{Help}"); return 2;
-                }
+                var value = i + 1 < args.Length ? args[i + 1] : null;
+                if (args[i] == "--device" && value != null) (DeviceStorage.Folder, i) = (Path.GetFullPath(value), i + 1);
+                else if (args[i] == "--finger" && Finger(value)) i++;
+                else if (args[i] == "--clean") clean = true;
+                else if (args[i] == "--quiet") quiet = true;
+                else { Console.WriteLine(Help); return args[i] == "--help" ? 0 : 2; }
             }
             if (clean && Directory.Exists(DeviceStorage.Folder)) Directory.Delete(DeviceStorage.Folder, true);
 
@@ -72,14 +69,12 @@ Flags: --device DIR (the device's storage folder, also MLOG_DEVICE_DIR), --clean
             await Print(true);
 
             string line;
-            while ((line = Console.ReadLine()) != null)
+            while ((line = Console.ReadLine()?.Trim()) != null && line != "quit")
             {
-                line = line.Trim();
                 if (line.Length == 0 || line.StartsWith("#")) continue;
                 if (Console.IsInputRedirected) Console.WriteLine("> " + line);
                 var space = line.IndexOf(' ');
                 var (verb, rest) = space < 0 ? (line, "") : (line.Substring(0, space), line.Substring(space + 1).Trim());
-                if (verb == "quit") break;
                 try
                 {
                     var shown = await Act(verb.ToLowerInvariant(), rest);
@@ -92,165 +87,114 @@ Flags: --device DIR (the device's storage folder, also MLOG_DEVICE_DIR), --clean
                     Console.WriteLine($"! {verb} failed: {e.GetBaseException().Message}");
                 }
             }
+            await Settle();
             return 0;
         }
 
-        // Runs an action; null when nothing was done (a message says why), else whether the screen is printed in full.
+        // Runs an action: null when nothing was done (a message says why), else whether the screen is printed in full.
         static async Task<bool?> Act(string verb, string rest)
         {
+            int n;
             switch (verb)
             {
                 case "show": return true;
-                case "help": Console.WriteLine(Help); return null;
+                case "help": return Say(Help);
                 case "type":
-                {
-                    var space = rest.IndexOf(' ');
-                    var (name, text) = space < 0 ? (rest, "") : (rest.Substring(0, space), rest.Substring(space + 1));
-                    var input = await OnScreen(s => Find(s.Inputs, name, out var why) ?? Say(why));
+                    var split = (rest + " ").IndexOf(' ');
+                    var text = rest.Substring(Math.Min(split + 1, rest.Length));
+                    var input = (await OnScreen(s => Find(s.Targets.Where(t => t.Element is InputView), rest.Substring(0, split))))?.Element as InputView;
                     if (input == null) return null;
-                    var view = (InputView)input.Element;
-                    // A person types one key at a time, each after what the last one started has settled; the
-                    // first key replaces what the field held.
-                    if (text.Length == 0) await UI.InvokeAsync(() => view.Text = "");
-                    for (var i = 0; i < text.Length; i++)
+                    // A person types a key at a time, each once what the last one started has settled; the first key
+                    // replaces what the field held.
+                    if (text.Length == 0) await UI.InvokeAsync(() => input.Text = "");
+                    for (var i = 1; i <= text.Length; i++)
                     {
-                        var typed = text.Substring(0, i + 1);
-                        await UI.InvokeAsync(() => view.Text = typed);
+                        var typed = text.Substring(0, i);
+                        await UI.InvokeAsync(() => input.Text = typed);
                         await UI.WaitIdleAsync(TimeSpan.FromMilliseconds(80));
                     }
-                    await UI.InvokeAsync(() =>
-                    {
-                        if (view is SearchBar search) search.OnSearchButtonPressed();
-                        else if (view is Entry entry) entry.SendCompleted();
-                    });
+                    await UI.InvokeAsync(() => { if (input is SearchBar search) search.OnSearchButtonPressed(); else (input as Entry)?.SendCompleted(); });
                     return false;
-                }
                 case "tap":
-                    return await OnScreen(s =>
-                    {
-                        var target = Find(s.Targets, rest, out var why);
-                        if (target == null) return Say<bool?>(why);
-                        if (target.Element is VisualElement v && !v.IsEnabled) return Say<bool?>($"{rest} is disabled");
-                        target.Act();
-                        return false;
-                    });
+                    return await OnScreen(s => Find(s.Targets.Where(t => t.Act != null), rest) is Target t
+                        ? t.Element is VisualElement { IsEnabled: false } ? Say($"{rest} is disabled") : Do(t.Act) : null);
                 case "select":
-                    return await OnScreen(s =>
-                    {
-                        if (!int.TryParse(rest, out var n) || n < 1 || n > s.Items.Count)
-                            return Say<bool?>(s.Items.Count == 0 ? "no list items on screen" : $"select takes a number from 1 to {s.Items.Count}");
-                        s.Items[n - 1]();
-                        return false;
-                    });
+                    return await OnScreen(s => int.TryParse(rest, out n) && n >= 1 && n <= s.Items.Count ? Do(s.Items[n - 1])
+                        : Say(s.Items.Count == 0 ? "no list items on screen" : $"select takes a number from 1 to {s.Items.Count}"));
                 case "tab":
                     return await OnScreen(s =>
                     {
-                        var shell = Shell.Current;
-                        var section = s.Modal || !Shell.GetTabBarIsVisible(s.Page) ? null
-                            : shell.CurrentItem?.Items.FirstOrDefault(t => t.IsVisible && Same(t.Title, rest));
-                        if (section == null) return Say<bool?>($"no tab {rest} on screen");
+                        var item = Shell.Current.CurrentItem;
+                        var tab = s.Modal || !Shell.GetTabBarIsVisible(s.Page) ? null : item.Items.FirstOrDefault(t => t.IsVisible && Same(t.Title, rest));
                         // Tapping the tab on show takes it back to its first page.
-                        if (section == shell.CurrentItem.CurrentItem) section.Navigation.PopToRootAsync();
-                        else ((IShellItemController)shell.CurrentItem).ProposeSection(section);
-                        return false;
+                        return tab == null ? Say($"no tab {rest} on screen")
+                            : Do(() => { if (tab == item.CurrentItem) tab.Navigation.PopToRootAsync(); else ((IShellItemController)item).ProposeSection(tab); });
                     });
                 case "menu":
                     return await OnScreen(s =>
                     {
-                        var shell = Shell.Current;
-                        var tool = s.Page.ToolbarItems.FirstOrDefault(t => Same(t.Text, rest));
-                        if (tool != null) { ((IMenuItemController)tool).Activate(); return false; }
-                        var flyout = s.Page.IsSet(Shell.FlyoutBehaviorProperty) ? Shell.GetFlyoutBehavior(s.Page) : shell.FlyoutBehavior;
-                        if (s.Modal || flyout == FlyoutBehavior.Disabled) return Say<bool?>("this screen has no menu");
-                        var item = Screen.FlyoutItems(shell).FirstOrDefault(f => Same(f.title, rest));
-                        if (item.element == null) return Say<bool?>($"the menu has no {rest}");
-                        ((IShellController)shell).OnFlyoutItemSelected(item.element);
-                        return false;
+                        if (s.Page.ToolbarItems.FirstOrDefault(t => Same(t.Text, rest)) is ToolbarItem tool) return Do(((IMenuItemController)tool).Activate);
+                        if (s.Modal || !Screen.HasMenu(Shell.Current, s.Page)) return Say("this screen has no menu");
+                        var entry = Screen.Menu(Shell.Current).FirstOrDefault(f => Same(f.title, rest)).element;
+                        return entry == null ? Say($"the menu has no {rest}") : Do(() => ((IShellController)Shell.Current).OnFlyoutItemSelected(entry));
                     });
                 case "back":
-                    return await OnScreen(s =>
-                    {
-                        if (s.Modal)
-                        {
-                            if (!s.Page.SendBackButtonPressed()) Shell.Current.Navigation.PopModalAsync();
-                        }
-                        else if (!Shell.Current.SendBackButtonPressed()) return Say<bool?>("[android] back at the app's first page: Android would put the app in the background");
-                        return false;
-                    });
+                    return await OnScreen(s => s.Modal ? Do(() => { if (!s.Page.SendBackButtonPressed()) Shell.Current.Navigation.PopModalAsync(); })
+                        : Shell.Current.SendBackButtonPressed() ? false : Say("back at the app's first page: Android puts the app in the background"));
                 case "refresh":
-                    return await OnScreen(s =>
-                    {
-                        if (s.Refresh != null && s.Refresh.IsEnabled) s.Refresh.IsRefreshing = true;
-                        else if (s.SwipeDown.swipe != null) s.SwipeDown.swipe.SendSwiped(s.SwipeDown.view, SwipeDirection.Down);
-                        else return Say<bool?>("nothing on screen refreshes");
-                        return false;
-                    });
+                    return await OnScreen(s => s.Refresh?.IsEnabled == true ? Do(() => s.Refresh.IsRefreshing = true)
+                        : s.SwipeDown.swipe != null ? Do(() => s.SwipeDown.swipe.SendSwiped(s.SwipeDown.view, SwipeDirection.Down)) : Say("nothing on screen refreshes"));
                 case "scroll-end":
-                    return await OnScreen(s =>
-                    {
-                        var list = s.Lists.FirstOrDefault();
-                        if (list == null) return Say<bool?>("no list on screen scrolls");
-                        Screen.Scrolled(list, int.MaxValue);
-                        return false;
-                    });
+                    return await OnScreen(s => s.Lists.Count > 0 ? Do(() => Screen.Scrolled(s.Lists[0], int.MaxValue)) : Say("no list on screen scrolls"));
                 case "offline": Connectivity.NetworkAccess = NetworkAccess.None; return false;
                 case "online": Connectivity.NetworkAccess = NetworkAccess.Internet; return false;
                 case "pick":
-                    if (!File.Exists(rest)) return Say<bool?>($"no file {rest}");
+                    if (!File.Exists(rest)) return Say($"no file {rest}");
                     PickedFiles.Enqueue(rest);
-                    Console.WriteLine($"(the next file picked or photo taken is {Path.GetFileName(rest)})");
-                    return null;
+                    return Say($"the next file picked or photo taken is {Path.GetFileName(rest)}");
                 case "scan":
-                    return await UI.InvokeAsync(() => ZXingScannerView.CameraSees(rest)) ? false : Say<bool?>("no scanner on screen is looking");
-                case "finger":
-                    if (!Finger(rest)) return Say<bool?>("finger takes ok, fail or cancel");
-                    Console.WriteLine($"(the finger answers prompts with {rest})");
-                    return null;
+                    return await UI.InvokeAsync(() => ZXingScannerView.CameraSees(rest)) ? false : Say("no scanner on screen is looking");
+                case "finger": return Say(Finger(rest) ? $"the finger answers prompts with {rest}" : "finger takes ok, fail or cancel");
                 case "push":
-                {
                     var bar = rest.IndexOf('|');
-                    var message = bar < 0 ? new RemoteMessage("mlog", data: new Dictionary<string, string> { ["message"] = rest })
-                        : new RemoteMessage("mlog", new RemoteMessage.Notification(rest.Substring(0, bar), rest.Substring(bar + 1)));
-                    await FirebaseMessagingService.DeliverMessage(message);
+                    await FirebaseMessagingService.DeliverMessage(bar < 0 ? new RemoteMessage("mlog", data: new Dictionary<string, string> { ["message"] = rest })
+                        : new RemoteMessage("mlog", new RemoteMessage.Notification(rest.Substring(0, bar), rest.Substring(bar + 1))));
                     return false;
-                }
                 case "marker":
                     return await OnScreen(s =>
                     {
-                        var shown = s.Maps.Select(m => (Renderers.GetRenderer(m) as MapRenderer)?.ShownMap).FirstOrDefault(m => m != null);
-                        if (shown == null) return Say<bool?>("no map on screen");
-                        if (!int.TryParse(rest, out var n) || n < 1 || n > shown.Markers.Count) return Say<bool?>($"marker takes a number from 1 to {shown.Markers.Count}");
-                        shown.TapMarker(shown.Markers[n - 1]);
-                        if (shown.InfoWindow == null) Console.WriteLine("(the tap shows no info window)");
-                        return false;
+                        var map = s.Maps.Select(m => (Renderers.GetRenderer(m) as MapRenderer)?.ShownMap).FirstOrDefault(m => m != null);
+                        if (map == null || !int.TryParse(rest, out n) || n < 1 || n > map.Markers.Count)
+                            return Say(map == null ? "no map on screen" : $"marker takes a number from 1 to {map.Markers.Count}");
+                        map.TapMarker(map.Markers[n - 1]);
+                        return map.InfoWindow == null ? Say("the tap shows no info window") ?? false : false;
                     });
                 case "wait":
-                    if (!int.TryParse(rest, out var ms)) return Say<bool?>("wait takes milliseconds");
-                    await Task.Delay(ms);
+                    if (!int.TryParse(rest, out n)) return Say("wait takes milliseconds");
+                    await Task.Delay(n);
                     return false;
-                default:
-                    return Say<bool?>($"unknown action {verb}; help lists the actions");
+                default: return Say($"unknown action {verb}; help lists the actions");
             }
         }
 
         static bool Finger(string answer)
         {
-            switch (answer)
-            {
-                case "ok": BiometricPrompt.Finger = FingerResponse.Accept; return true;
-                case "fail": BiometricPrompt.Finger = FingerResponse.Reject; return true;
-                case "cancel": BiometricPrompt.Finger = FingerResponse.Cancel; return true;
-                default: return false;
-            }
+            var finger = answer switch { "ok" => FingerResponse.Accept, "fail" => FingerResponse.Reject, "cancel" => FingerResponse.Cancel, _ => (FingerResponse?)null };
+            if (finger != null) BiometricPrompt.Finger = finger.Value;
+            return finger != null;
         }
 
-        static T Say<T>(string why)
+        static bool? Do(Action act)
         {
-            Console.WriteLine("(" + why + ")");
-            return default;
+            act();
+            return false;
         }
 
-        static Target Say(string why) => Say<Target>(why);
+        static bool? Say(string why)
+        {
+            Console.WriteLine(why.Contains('\n') ? why : "(" + why + ")");
+            return null;
+        }
 
         // Names match ignoring case and spaces: "Logout" is the item "Log out".
         static bool Same(string a, string b) => a != null && string.Equals(a.Replace(" ", ""), b.Replace(" ", ""), StringComparison.OrdinalIgnoreCase);
@@ -258,35 +202,30 @@ Flags: --device DIR (the device's storage folder, also MLOG_DEVICE_DIR), --clean
         static Task<T> OnScreen<T>(Func<Screen, T> act) => UI.InvokeAsync(() => act(Screen.Read()));
 
         // The target a person names: "#N NAME" is the one in list item N; else the one outside lists, or the only one.
-        static Target Find(List<Target> targets, string name, out string why)
+        static Target Find(IEnumerable<Target> targets, string name)
         {
-            why = null;
             var item = 0;
-            if (name.StartsWith("#"))
+            var space = name.IndexOf(' ');
+            if (name.StartsWith("#") && (space < 0 || !int.TryParse(name.Substring(1, space - 1), out item)))
             {
-                var space = name.IndexOf(' ');
-                if (space < 0 || !int.TryParse(name.Substring(1, space - 1), out item)) { why = "say #N NAME"; return null; }
-                name = name.Substring(space + 1).Trim();
+                Say("say #N NAME");
+                return null;
             }
+            if (item > 0) name = name.Substring(space + 1).Trim();
             var found = targets.Where(t => t.Names.Any(n => Same(n, name)) && (item == 0 || t.Item == item)).ToList();
-            var outside = found.FirstOrDefault(t => t.Item == 0);
-            if (outside != null || found.Count == 1) return outside ?? found[0];
-            why = found.Count == 0 ? $"nothing named {name} on screen" : $"{name} is in items {string.Join(", ", found.Select(t => t.Item))}: say #N {name}";
-            return null;
+            var outside = found.FirstOrDefault(t => t.Item == 0) ?? (found.Count == 1 ? found[0] : null);
+            if (outside == null) Say(found.Count == 0 ? $"nothing named {name} on screen" : $"{name} is in items {string.Join(", ", found.Select(t => t.Item))}: say #N {name}");
+            return outside;
         }
 
         // Waits until the main thread has been idle for 600 ms (longer than the app's half-second pauses before a
-        // prompt or a load) and the screen shows nothing busy (20 s at most).
+        // prompt or a load) and the screen shows nothing busy, 20 s at most.
         static async Task Settle()
         {
             var end = DateTime.UtcNow.AddSeconds(20);
-            while (true)
-            {
-                await UI.WaitIdleAsync(TimeSpan.FromMilliseconds(600), TimeSpan.FromSeconds(20));
-                if (!await UI.InvokeAsync(() => Screen.Read().Busy)) return;
-                if (DateTime.UtcNow > end) { Console.WriteLine("(still busy after 20 s)"); return; }
-                await Task.Delay(100);
-            }
+            do await UI.WaitIdleAsync(TimeSpan.FromMilliseconds(600), TimeSpan.FromSeconds(20));
+            while (await UI.InvokeAsync(() => Screen.Read().Busy) && DateTime.UtcNow < end && await Task.Delay(100).ContinueWith(_ => true));
+            if (DateTime.UtcNow >= end) Console.WriteLine("(still busy after 20 s)");
         }
 
         static async Task Print(bool full)

@@ -4,15 +4,22 @@
 # Usage: stubs/AndroidHost/start.sh [--clean] [--device DIR] [--quiet] [--finger ok|fail|cancel] [< actions.txt]
 set -euo pipefail
 cd "$(dirname "$0")/../.."
-log="${TMPDIR:-/tmp}/mlog-phone-build.log"
+tmp="${TMPDIR:-/tmp}"
 for project in stubs/MLogApi/MLogApi.csproj stubs/AndroidHost/AndroidHost.csproj; do
-  dotnet build "$project" -nologo -v q > "$log" 2>&1 || { cat "$log" >&2; exit 1; }
+  dotnet build "$project" -nologo -v q > "$tmp/mlog-phone-build.log" 2>&1 || { cat "$tmp/mlog-phone-build.log" >&2; exit 1; }
 done
-port() { (exec 3<>/dev/tcp/127.0.0.1/5180) 2>/dev/null; }
-# Another run (or a test) may hold the server's fixed port for a while: wait for it to free.
-for _ in $(seq 1 60); do port || break; sleep 1; done
-dotnet stubs/MLogApi/bin/Debug/net10.0/MLogApi.dll > "${TMPDIR:-/tmp}/mlog-server.log" 2>&1 &
-server=$!
-trap 'kill $server 2>/dev/null || true' EXIT
-for _ in $(seq 1 60); do port && break; kill -0 $server 2>/dev/null || { cat "${TMPDIR:-/tmp}/mlog-server.log" >&2; exit 1; }; sleep 0.5; done
+server=
+trap '[ -z "$server" ] || kill $server 2>/dev/null || true' EXIT
+# The server's port is fixed; while another run or a test holds it, the server can't start: wait and retry (5 min).
+for _ in $(seq 1 60); do
+  dotnet stubs/MLogApi/bin/Debug/net10.0/MLogApi.dll > "$tmp/mlog-server.log" 2>&1 &
+  server=$!
+  disown $server
+  until grep -q "MLog server stand-in on" "$tmp/mlog-server.log" || ! kill -0 $server 2>/dev/null; do sleep 0.3; done
+  kill -0 $server 2>/dev/null && break
+  server=
+  echo "(the MLog server's port 5180 is in use; retrying in 5 s)" >&2
+  sleep 5
+done
+[ -n "$server" ] || { cat "$tmp/mlog-server.log" >&2; exit 1; }
 dotnet stubs/AndroidHost/bin/Debug/net10.0/AndroidHost.dll "$@"
