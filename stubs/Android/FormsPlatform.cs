@@ -64,10 +64,22 @@ namespace Xamarin.Forms
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) =>
             new SizeRequest(new Size(Math.Min(widthConstraint, 100), Math.Min(heightConstraint, 40)));
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => http.GetStreamAsync(uri, cancellationToken);
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("This device has no isolated storage.");
+        public IIsolatedStorageFile GetUserStoreForApplication() => new AppStore();
         public void OpenUriAction(Uri uri) => Console.WriteLine($"[uri] open {uri}");
         public void QuitApplication() => Console.WriteLine("[app] quit");
         public void StartTimer(TimeSpan interval, Func<bool> callback) => MainThreadDispatcher.StartTimer(interval, callback);
+    }
+
+    // The app's private store, where Forms caches images loaded from an address: a folder of the device's cache.
+    sealed class AppStore : IIsolatedStorageFile
+    {
+        static string Full(string path) => Path.Combine(Essentials.FileSystem.CacheDirectory, "forms", path);
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
     }
 
     sealed class AndroidDeviceInfo : DeviceInfo

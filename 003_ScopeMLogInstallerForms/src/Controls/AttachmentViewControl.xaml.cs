@@ -40,7 +40,7 @@ namespace Scope.MLog.Installer.Forms.Controls
             // Hard casts: a missing or wrongly typed resource key throws here rather than failing
             // silently in a binding.
             var emptyValueToBoolConverter = (IValueConverter)Application.Current.Resources["EmptyValueToBoolConverter"];
-            var titleColor = (Color)Application.Current.Resources["TitleColor"];
+            var titleColor = (Color)App.Resource("TitleColor");
             var smallSize = Device.GetNamedSize(NamedSize.Small, typeof(Label));
 
             var tapGestureRecognizer = new TapGestureRecognizer();
