@@ -27,21 +27,20 @@ namespace Scope.MLog.Installer.Tests
         ILocalJobService jobs;
         ILocalAttachmentService attachments;
 
-        public FormsServicesTests(MLogServerFixture fixture)
-        {
-            fixture.Server.Reload();
-        }
+        readonly MLogServerFixture fixture;
+
+        public FormsServicesTests(MLogServerFixture fixture) => this.fixture = fixture;
 
         public async Task InitializeAsync()
         {
-            await StartedApp.StartAsync();
+            await Phone.Start(fixture);
             client = App.Resolve<IMLogClient>();
             jobs = App.Resolve<ILocalJobService>();
             attachments = App.Resolve<ILocalAttachmentService>();
             await client.Login("installer", "installer123");
         }
 
-        public Task DisposeAsync() => Task.CompletedTask;
+        public Task DisposeAsync() => Phone.Stop();
 
         async Task<LocalJob> StoreOffline(Job job, string unitNo)
         {

@@ -7,7 +7,7 @@ using Scope.MLog.Installer.Forms.ViewModels;
 using Scope.MLog.Installer.Forms.Views;
 using Scope.MLog.Api;
 using Xunit;
-using static Scope.MLog.Installer.Tests.StartedApp;
+using static Scope.MLog.Installer.Tests.Phone;
 
 namespace Scope.MLog.Installer.Tests
 {
@@ -17,14 +17,13 @@ namespace Scope.MLog.Installer.Tests
     [Collection(MLogServerFixture.Collection)]
     public sealed class JobListPagingTests : IAsyncLifetime
     {
-        public JobListPagingTests(MLogServerFixture fixture)
-        {
-            fixture.Server.Reload();
-        }
+        readonly MLogServerFixture fixture;
 
-        public Task InitializeAsync() => StartedApp.StartAsync();
+        public JobListPagingTests(MLogServerFixture fixture) => this.fixture = fixture;
 
-        public Task DisposeAsync() => Task.CompletedTask;
+        public Task InitializeAsync() => Start(fixture);
+
+        public Task DisposeAsync() => Stop();
 
         static async Task<JobListViewModel> ThisWeek()
         {
@@ -48,7 +47,7 @@ namespace Scope.MLog.Installer.Tests
         [Fact]
         public async Task ScrollingShowsEveryJobOfTheWeekOnce()
         {
-            await SignInAsync();
+            await SignIn();
             var list = await ThisWeek();
             var monday = DateTime.Now.FirstDayOfWeek(DayOfWeek.Monday).Date;
             var week = await App.Resolve<IMLogClient>().GetInstallerJobsDetailed(null, monday.ToUniversalTime(), monday.AddDays(7).AddSeconds(-1).ToUniversalTime());
@@ -65,7 +64,7 @@ namespace Scope.MLog.Installer.Tests
         [Fact]
         public async Task AfterASearchTheEndOfTheListLoadsTheNextPage()
         {
-            await SignInAsync();
+            await SignIn();
             var list = await ThisWeek();
             list.Search = "J-01";
             await Run(list.SearchJobsCommand, list.Search);
@@ -78,7 +77,7 @@ namespace Scope.MLog.Installer.Tests
         [Fact]
         public async Task AfterLogoutTheNextUserSeesNoneOfTheFirstUsersData()
         {
-            await SignInAsync();
+            await SignIn();
             var dashboard = (DashboardViewModel)(await Open<DashboardPage>("//main/dashboard")).BindingContext;
             Assert.NotNull(dashboard.NextJob);
             var work = (WorkListViewModel)(await Open<WorkListPage>("//main/work")).BindingContext;
@@ -89,13 +88,14 @@ namespace Scope.MLog.Installer.Tests
             Assert.Single(list.Items);
 
             await Run(App.Resolve<AppShellViewModel>().ExecuteLogout);
-            Assert.True(await Until(() => Route == "//login"));
+            await Wait(() => Route == "//login");
             Assert.Equal(("", 0, null, null), (list.Search, list.Items.Count, dashboard.NextJob, dashboard.ScheduledJobs));
             Assert.Equal(("", null), (work.Search, work.Jobs));
 
-            await SignInAsync("installer2", "installer234");
+            await TypeLogin("installer2", "installer234");
+            await Wait(() => Route.StartsWith("//main"));
             await Open<JobListPage>("//main/jobs");
-            Assert.True(await Until(() => list.Items.Count > 0 && !list.IsBusy));
+            await Wait(() => list.Items.Count > 0 && !list.IsBusy);
             Assert.All(list.Items, job => Assert.Equal("J-0050", job.JobNo));
         }
     }

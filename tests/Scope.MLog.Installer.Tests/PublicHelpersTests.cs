@@ -17,9 +17,13 @@ namespace Scope.MLog.Installer.Tests
     [Collection(MLogServerFixture.Collection)]
     public sealed class PublicHelpersTests : IAsyncLifetime
     {
-        public Task InitializeAsync() => StartedApp.StartAsync();
+        readonly MLogServerFixture fixture;
 
-        public Task DisposeAsync() => Task.CompletedTask;
+        public PublicHelpersTests(MLogServerFixture fixture) => this.fixture = fixture;
+
+        public Task InitializeAsync() => Phone.Start(fixture);
+
+        public Task DisposeAsync() => Phone.Stop();
 
         class Raw
         {

@@ -8,7 +8,7 @@ using Scope.MLog.Installer.Forms.Views;
 using Xamarin.Forms;
 using Xunit;
 using Main = Xamarin.Forms.Platform.Android.MainThreadDispatcher;
-using static Scope.MLog.Installer.Tests.StartedApp;
+using static Scope.MLog.Installer.Tests.Phone;
 
 namespace Scope.MLog.Installer.Tests
 {
@@ -19,14 +19,13 @@ namespace Scope.MLog.Installer.Tests
     [Collection(MLogServerFixture.Collection)]
     public sealed class RoutesTests : IAsyncLifetime
     {
-        public RoutesTests(MLogServerFixture fixture)
-        {
-            fixture.Server.Reload();
-        }
+        readonly MLogServerFixture fixture;
 
-        public Task InitializeAsync() => StartedApp.StartAsync();
+        public RoutesTests(MLogServerFixture fixture) => this.fixture = fixture;
 
-        public Task DisposeAsync() => Task.CompletedTask;
+        public Task InitializeAsync() => Start(fixture);
+
+        public Task DisposeAsync() => Stop();
 
         /// <summary>
         /// Builds each item of every list on the page through the list's item template, as the
@@ -65,7 +64,7 @@ namespace Scope.MLog.Installer.Tests
         [Fact]
         public async Task EveryRouteOpensItsPage()
         {
-            await StartedApp.SignInAsync();
+            await SignIn();
 
             await Open<DashboardPage>("//main/dashboard");
             await Open<SynchronizedJobListPage>("syncJobList");
@@ -77,20 +76,20 @@ namespace Scope.MLog.Installer.Tests
             var details = await Open<JobDetailsPage>("jobDetails?jobId=2");
             var job = (JobDetailsViewModel)details.BindingContext;
             Assert.Equal("J-0002", job.Item.JobNo);
-            Assert.True(await Until(() => job.AttachedImages?.Count == 1));
+            await Wait(() => job.AttachedImages?.Count == 1);
             Assert.Equal(1, await BuildItems(details));
             await Main.InvokeAsync(() => job.OpenGalleryCommand.Execute(job.AttachedImages[0]));
-            Assert.True(await Until(() => Shown is ImageGalleryControl));
+            await Wait(() => Top is ImageGalleryControl);
             await Main.InvokeAsync(() => Shell.Current.Navigation.PopModalAsync());
 
             await Main.InvokeAsync(() => job.OpenMapCommand.Execute(null));
-            Assert.True(await Until(() => Shown is JobDetailsMapPage && ((JobDetailsMapViewModel)Shown.BindingContext).Job?.JobNo == "J-0002"));
+            await Wait(() => Top is JobDetailsMapPage && ((JobDetailsMapViewModel)Top.BindingContext).Job?.JobNo == "J-0002");
 
             await Open<WorkListPage>("//main/work");
             await Open<JobWizardPage>("jobWizard?jobId=12");
             var scanner = (JobListViewModel)(await Open<JobListPage>("//main/jobs")).BindingContext;
             await Main.InvokeAsync(() => scanner.OpenBarcodeScanerCommand.Execute(null));
-            Assert.True(await Until(() => Shown is BarcodeScannerPage));
+            await Wait(() => Top is BarcodeScannerPage);
         }
     }
 }
