@@ -1,3 +1,4 @@
+using System.Linq;
 using Scope.MLog.Installer.Forms.ViewModels;
 using Xamarin.Forms;
 
@@ -21,6 +22,16 @@ namespace Scope.MLog.Installer.Forms
             Routing.RegisterRoute("jobMap", typeof(Views.JobDetailsMapPage));
             Routing.RegisterRoute("jobWizard", typeof(Views.JobWizardPage));
             Routing.RegisterRoute("syncJobList", typeof(Views.SynchronizedJobListPage));
+
+            // Logout sends "ResetData": the next user starts on the tabs' first pages, not on the
+            // pages the previous user opened. They are removed once the login page shows, so none
+            // of them appears again on the way.
+            MessagingCenter.Subscribe<AppShellViewModel>(this, "ResetData", sender => Device.BeginInvokeOnMainThread(() =>
+            {
+                foreach (var section in Items.SelectMany(item => item.Items))
+                    foreach (var page in section.Stack.Skip(1).Reverse().ToList())
+                        section.Navigation.RemovePage(page);
+            }));
         }
     }
 }

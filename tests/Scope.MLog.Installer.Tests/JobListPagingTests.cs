@@ -6,6 +6,7 @@ using Scope.MLog.Installer.Forms;
 using Scope.MLog.Installer.Forms.ViewModels;
 using Scope.MLog.Installer.Forms.Views;
 using Scope.MLog.Api;
+using Xamarin.Forms;
 using Xunit;
 using static Scope.MLog.Installer.Tests.Phone;
 
@@ -86,6 +87,7 @@ namespace Scope.MLog.Installer.Tests
             list.Search = "J-0002";
             await Run(list.SearchJobsCommand, list.Search);
             Assert.Single(list.Items);
+            await Open<JobDetailsPage>("jobDetails?jobId=2");
 
             await Run(App.Resolve<AppShellViewModel>().ExecuteLogout);
             await Wait(() => Route == "//login");
@@ -94,7 +96,10 @@ namespace Scope.MLog.Installer.Tests
 
             await TypeLogin("installer2", "installer234");
             await Wait(() => Route.StartsWith("//main"));
-            await Open<JobListPage>("//main/jobs");
+            // The jobs tab, tapped as a person does, shows its list again.
+            await Do(() => Shell.Current.CurrentItem.CurrentItem = Shell.Current.CurrentItem.Items.Single(tab => tab.Route == "jobs"));
+            await Wait(() => Top is JobListPage);
+            Assert.Same(list, Top.BindingContext);
             await Wait(() => list.Items.Count > 0 && !list.IsBusy);
             Assert.All(list.Items, job => Assert.Equal("J-0050", job.JobNo));
         }
