@@ -80,24 +80,6 @@ namespace Scope.MLog.Installer.Tests
             return login;
         }
 
-        /// <summary>What the phone shows (standard output) while act runs and the app settles.</summary>
-        static async Task<string> Screen(Func<Task> act)
-        {
-            var shown = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(TextWriter.Synchronized(shown));
-            try
-            {
-                await act();
-                await Main.WaitIdleAsync();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return shown.ToString();
-        }
-
         [Fact]
         public async Task FingerprintKeepsThePasswordEncryptedAndSignsInWithIt()
         {
@@ -152,7 +134,7 @@ namespace Scope.MLog.Installer.Tests
         {
             var message = new RemoteMessage("mlog", new RemoteMessage.Notification("Job J-1", "Vehicle ready", "marker", "bell"));
 
-            var shown = await Screen(() => FirebaseMessagingService.DeliverMessage(message));
+            var shown = await Phone.Shown(() => FirebaseMessagingService.DeliverMessage(message));
 
             Assert.Contains("[notification 0] Job J-1: Vehicle ready (sound android.resource://com.scope.mlog.installer/raw/bell)", shown);
             Assert.Contains("[toast short] Vehicle ready", shown);
@@ -163,7 +145,7 @@ namespace Scope.MLog.Installer.Tests
         {
             var message = new RemoteMessage("mlog", data: new Dictionary<string, string> { ["message"] = "Unit arrived" });
 
-            var shown = await Screen(() => FirebaseMessagingService.DeliverMessage(message));
+            var shown = await Phone.Shown(() => FirebaseMessagingService.DeliverMessage(message));
 
             Assert.Contains("[notification 0] MLog message: Unit arrived", shown);
             Assert.Contains("[toast short] Unit arrived", shown);
@@ -174,7 +156,7 @@ namespace Scope.MLog.Installer.Tests
         {
             var bytes = Encoding.UTF8.GetBytes("photo bytes");
 
-            var shown = await Screen(() => Main.InvokeAsync(() => App.Resolve<IMediaService>().SaveImageFromStream(new MemoryStream(bytes), "photo.jpg")));
+            var shown = await Phone.Shown(() => Main.InvokeAsync(() => App.Resolve<IMediaService>().SaveImageFromStream(new MemoryStream(bytes), "photo.jpg")));
 
             Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(device, "storage", "Download", "photo.jpg")));
             Assert.Contains("[media] scanned photo.jpg", shown);
@@ -185,7 +167,7 @@ namespace Scope.MLog.Installer.Tests
         {
             var speech = await Main.InvokeAsync(() => App.Resolve<ISpeechService>());
 
-            Assert.Contains("[speech de-DE] Guten Tag", await Screen(() => speech.Speak("Guten Tag", "de-CH")));
+            Assert.Contains("[speech de-DE] Guten Tag", await Phone.Shown(() => speech.Speak("Guten Tag", "de-CH")));
             var refused = await Assert.ThrowsAsync<Exception>(() => speech.Speak("Hallo", "xx-XX"));
             Assert.Equal("Locale is not available for language - xx-XX", refused.Message);
         }

@@ -34,7 +34,7 @@ namespace Scope.MLog.Installer.Tests
         static Task<int> BuildItems(Page page) => Main.InvokeAsync(() =>
         {
             int built = 0;
-            foreach (var list in page.LogicalChildren.OfType<Element>().SelectMany(Descendants).OfType<ItemsView>())
+            foreach (var list in page.LogicalChildren.OfType<Element>().SelectMany(All).OfType<ItemsView>())
             {
                 foreach (var item in (list.ItemsSource as IEnumerable)?.Cast<object>() ?? Enumerable.Empty<object>())
                 {
@@ -49,7 +49,7 @@ namespace Scope.MLog.Installer.Tests
                 }
             }
             // A layout bound to a list builds its children itself.
-            foreach (var layout in page.LogicalChildren.OfType<Element>().SelectMany(Descendants).OfType<Layout<View>>())
+            foreach (var layout in page.LogicalChildren.OfType<Element>().SelectMany(All).OfType<Layout<View>>())
             {
                 var items = (BindableLayout.GetItemsSource(layout) as IEnumerable)?.Cast<object>().Count() ?? 0;
                 Assert.Equal(items, items == 0 ? 0 : layout.Children.Count);
@@ -57,9 +57,6 @@ namespace Scope.MLog.Installer.Tests
             }
             return built;
         });
-
-        static System.Collections.Generic.IEnumerable<Element> Descendants(Element element) =>
-            new[] { element }.Concat(element.LogicalChildren.SelectMany(Descendants));
 
         [Fact]
         public async Task EveryRouteOpensItsPage()
