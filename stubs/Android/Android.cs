@@ -40,6 +40,8 @@ namespace Android.App
         /// <summary>Makes the intent's activity and runs its OnCreate on the main thread, then waits until the app is idle.</summary>
         public Activity StartActivitySync(Intent intent)
         {
+            // The app's personal folder is its files folder on the device; .NET on Linux finds it by this variable.
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Xamarin.Essentials.FileSystem.AppDataDirectory);
             var activity = MainThreadDispatcher.InvokeAsync(() =>
             {
                 var created = (Activity)Activator.CreateInstance(intent.Component);

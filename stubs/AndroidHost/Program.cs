@@ -60,8 +60,6 @@ Flags: --device DIR (the device's storage folder; also the variable MLOG_DEVICE_
                 else { Console.WriteLine(Help); return args[i] == "--help" ? 0 : 2; }
             }
             if (clean && Directory.Exists(DeviceStorage.Folder)) Directory.Delete(DeviceStorage.Folder, true);
-            // Android's personal folder is the app's files folder, on the device; .NET on Linux finds it by this variable.
-            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Directory.CreateDirectory(FileSystem.AppDataDirectory).FullName);
 
             // Android starts the launcher activity; Firebase gives a device without a token one.
             new Instrumentation().StartActivitySync(new Intent(Android.App.Application.Context, typeof(MainActivity)));

@@ -31,52 +31,20 @@ namespace Scope.MLog.Installer.Tests
     /// The Android services through the app MainActivity starts, each test on a clean device.
     /// </summary>
     [Collection(MLogServerFixture.Collection)]
-    public sealed class DroidTests : IDisposable
+    public sealed class DroidTests : StartedTests
     {
-        readonly string previous = DeviceStorage.Folder;
-        readonly string device = Path.Combine(Path.GetTempPath(), "mlog-droid-" + Guid.NewGuid().ToString("N"));
-
-        public DroidTests(MLogServerFixture fixture)
-        {
-            fixture.Server.Reload();
-            DeviceStorage.Folder = device;
-            Session.Instance.ClearToken();
-            BiometricPrompt.Finger = FingerResponse.Accept;
-            new Instrumentation().StartActivitySync(new Intent(Android.App.Application.Context, typeof(MainActivity)));
-        }
-
-        public void Dispose()
-        {
-            DeviceStorage.Folder = previous;
-            try
-            {
-                Directory.Delete(device, true);
-            }
-            catch (IOException)
-            {
-                // The app may still be writing there.
-            }
-        }
+        public DroidTests(MLogServerFixture fixture) : base(fixture) { }
 
         static Task<bool> Until(Func<bool> condition) => Main.UntilAsync(condition, TimeSpan.FromSeconds(15));
-
-        static string Route => Shell.Current.CurrentState.Location.ToString();
 
         static string Stored(string key) => SecureStorage.GetAsync(key).Result;
 
         /// <summary>Signs the seed's installer in with the password, the finger answering the registration prompt.</summary>
         static async Task<LoginViewModel> SignIn(FingerResponse finger)
         {
-            Assert.True(await Until(() => Route == "//login"));
             BiometricPrompt.Finger = finger;
-            var login = await Main.InvokeAsync(() => App.Resolve<LoginViewModel>());
-            await Main.InvokeAsync(() =>
-            {
-                login.Username = "installer";
-                login.Password = "installer123";
-                login.LoginWithCredentialsCommand.Execute(null);
-            });
-            Assert.True(await Until(() => Route.StartsWith("//main")));
+            var login = await Phone.TypeLogin("installer", "installer123");
+            await Phone.Wait(() => Phone.Route.StartsWith("//main"));
             return login;
         }
 
@@ -90,11 +58,11 @@ namespace Scope.MLog.Installer.Tests
             Assert.DoesNotContain("installer123", Encoding.ASCII.GetString(kept));
 
             await Main.InvokeAsync(() => App.Resolve<AppShellViewModel>().Logout());
-            Assert.True(await Until(() => Route == "//login"));
+            Assert.True(await Until(() => Phone.Route == "//login"));
             var login = await Main.InvokeAsync(() => App.Resolve<LoginViewModel>());
             await Main.InvokeAsync(() => login.StartBiometricsScanForLogin());
 
-            Assert.True(await Until(() => Route.StartsWith("//main")));
+            Assert.True(await Until(() => Phone.Route.StartsWith("//main")));
             Assert.Equal(("installer", "installer123"), (login.Username, login.Password));
             Assert.Equal("installer", Session.Instance.Self.Username);
         }
@@ -158,7 +126,7 @@ namespace Scope.MLog.Installer.Tests
 
             var shown = await Phone.Shown(() => Main.InvokeAsync(() => App.Resolve<IMediaService>().SaveImageFromStream(new MemoryStream(bytes), "photo.jpg")));
 
-            Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(device, "storage", "Download", "photo.jpg")));
+            Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(DeviceStorage.Folder, "storage", "Download", "photo.jpg")));
             Assert.Contains("[media] scanned photo.jpg", shown);
         }
 

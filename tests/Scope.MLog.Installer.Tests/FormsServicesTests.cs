@@ -21,26 +21,23 @@ namespace Scope.MLog.Installer.Tests
     /// them, signed in as the seed's installer, each test on a clean device.
     /// </summary>
     [Collection(MLogServerFixture.Collection)]
-    public sealed class FormsServicesTests : IAsyncLifetime
+    public sealed class FormsServicesTests : StartedTests
     {
         IMLogClient client;
         ILocalJobService jobs;
         ILocalAttachmentService attachments;
 
-        readonly MLogServerFixture fixture;
+        public FormsServicesTests(MLogServerFixture fixture) : base(fixture) { }
 
-        public FormsServicesTests(MLogServerFixture fixture) => this.fixture = fixture;
-
-        public async Task InitializeAsync()
+        public override async Task InitializeAsync()
         {
-            await Phone.Start(fixture);
+            await base.InitializeAsync();
             client = App.Resolve<IMLogClient>();
             jobs = App.Resolve<ILocalJobService>();
             attachments = App.Resolve<ILocalAttachmentService>();
             await client.Login("installer", "installer123");
         }
 
-        public Task DisposeAsync() => Phone.Stop();
 
         async Task<LocalJob> StoreOffline(Job job, string unitNo)
         {

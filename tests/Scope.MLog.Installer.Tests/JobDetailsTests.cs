@@ -75,7 +75,6 @@ namespace Scope.MLog.Installer.Tests
             var kept = (await App.Resolve<ILocalAttachmentService>().GetAttachments(2)).Single(a => a.FileName == "offline.png");
             Assert.Equal(LocalState.Pending, kept.LocalState);
             Assert.True(File.Exists(kept.LocalPath));
-            File.Delete(kept.LocalPath);
             Assert.Equal(3, (await OnServer()).Length);
         }
 

@@ -16,15 +16,9 @@ namespace Scope.MLog.Installer.Tests
     /// The job list's pages as the user scrolls, after a search, and across a change of user.
     /// </summary>
     [Collection(MLogServerFixture.Collection)]
-    public sealed class JobListPagingTests : IAsyncLifetime
+    public sealed class JobListPagingTests : StartedTests
     {
-        readonly MLogServerFixture fixture;
-
-        public JobListPagingTests(MLogServerFixture fixture) => this.fixture = fixture;
-
-        public Task InitializeAsync() => Start(fixture);
-
-        public Task DisposeAsync() => Stop();
+        public JobListPagingTests(MLogServerFixture fixture) : base(fixture) { }
 
         static async Task<JobListViewModel> ThisWeek()
         {

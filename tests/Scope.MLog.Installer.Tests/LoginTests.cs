@@ -13,15 +13,9 @@ namespace Scope.MLog.Installer.Tests
     /// Start, password login and logout through the app MainActivity starts, on a clean device.
     /// </summary>
     [Collection(MLogServerFixture.Collection)]
-    public sealed class LoginTests : IAsyncLifetime
+    public sealed class LoginTests : StartedTests
     {
-        readonly MLogServerFixture fixture;
-
-        public LoginTests(MLogServerFixture fixture) => this.fixture = fixture;
-
-        public Task InitializeAsync() => Phone.Start(fixture);
-
-        public Task DisposeAsync() => Phone.Stop();
+        public LoginTests(MLogServerFixture fixture) : base(fixture) { }
 
         [Fact]
         public async Task StartShowsLoginSignedOutAndMainSignedInEvenOfflineButNotWithoutItsEnvironment()

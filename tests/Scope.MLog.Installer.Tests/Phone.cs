@@ -15,20 +15,28 @@ using Main = Xamarin.Forms.Platform.Android.MainThreadDispatcher;
 
 namespace Scope.MLog.Installer.Tests
 {
-    /// <summary>Tests that each start on a clean device with the seed's installer signed in.</summary>
-    public abstract class SignedInTests : IAsyncLifetime
+    /// <summary>Tests that each start the app MainActivity starts on a clean device.</summary>
+    public abstract class StartedTests : IAsyncLifetime
     {
         readonly MLogServerFixture fixture;
 
-        protected SignedInTests(MLogServerFixture fixture) => this.fixture = fixture;
+        protected StartedTests(MLogServerFixture fixture) => this.fixture = fixture;
 
-        public virtual async Task InitializeAsync()
-        {
-            await Phone.Start(fixture);
-            await Phone.SignIn();
-        }
+        public virtual Task InitializeAsync() => Phone.Start(fixture);
 
         public Task DisposeAsync() => Phone.Stop();
+    }
+
+    /// <summary>Tests that each start on a clean device with the seed's installer signed in.</summary>
+    public abstract class SignedInTests : StartedTests
+    {
+        protected SignedInTests(MLogServerFixture fixture) : base(fixture) { }
+
+        public override async Task InitializeAsync()
+        {
+            await base.InitializeAsync();
+            await Phone.SignIn();
+        }
     }
 
     /// <summary>

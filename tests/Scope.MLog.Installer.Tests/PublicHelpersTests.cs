@@ -15,15 +15,9 @@ namespace Scope.MLog.Installer.Tests
     /// The public helpers of the Forms part, in the app MainActivity starts.
     /// </summary>
     [Collection(MLogServerFixture.Collection)]
-    public sealed class PublicHelpersTests : IAsyncLifetime
+    public sealed class PublicHelpersTests : StartedTests
     {
-        readonly MLogServerFixture fixture;
-
-        public PublicHelpersTests(MLogServerFixture fixture) => this.fixture = fixture;
-
-        public Task InitializeAsync() => Phone.Start(fixture);
-
-        public Task DisposeAsync() => Phone.Stop();
+        public PublicHelpersTests(MLogServerFixture fixture) : base(fixture) { }
 
         class Raw
         {

@@ -17,15 +17,9 @@ namespace Scope.MLog.Installer.Tests
     /// resources, converters and item templates.
     /// </summary>
     [Collection(MLogServerFixture.Collection)]
-    public sealed class RoutesTests : IAsyncLifetime
+    public sealed class RoutesTests : StartedTests
     {
-        readonly MLogServerFixture fixture;
-
-        public RoutesTests(MLogServerFixture fixture) => this.fixture = fixture;
-
-        public Task InitializeAsync() => Start(fixture);
-
-        public Task DisposeAsync() => Stop();
+        public RoutesTests(MLogServerFixture fixture) : base(fixture) { }
 
         /// <summary>
         /// Builds each item of every list on the page through the list's item template, as the

@@ -193,7 +193,6 @@ namespace Scope.MLog.Installer.Tests
             await Phone.Wait(() => attachments.NextEnabled && attachments.RequiredAttachmentSettings.Count == 0);
             var kept = (await App.Resolve<ILocalAttachmentService>().GetAttachments(12)).Single(a => a.FileName == photo);
             Assert.Equal(("vehicle", LocalState.Pending), (kept.Key, kept.LocalState));
-            File.Delete(kept.LocalPath);
         }
 
         [Fact]
