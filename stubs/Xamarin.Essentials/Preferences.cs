@@ -15,7 +15,11 @@ namespace Xamarin.Essentials
 
         public static bool Get(string key, bool defaultValue) => bool.TryParse(Read(key), out var value) ? value : defaultValue;
 
+        public static int Get(string key, int defaultValue) => int.TryParse(Read(key), NumberStyles.Integer, CultureInfo.InvariantCulture, out var value) ? value : defaultValue;
+
         public static void Set(string key, string value) => Write(key, value);
+
+        public static void Set(string key, int value) => Write(key, value.ToString(CultureInfo.InvariantCulture));
 
         public static void Set(string key, bool value) => Write(key, value.ToString(CultureInfo.InvariantCulture));
 

@@ -3,6 +3,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Scope.MLog.Installer.Core.Extensions;
 using Scope.MLog.Installer.Forms;
+using Scope.MLog.Installer.Forms.Services.LocalStorage;
+using Scope.MLog.Installer.LocalStore.Entities;
 using Scope.MLog.Installer.Forms.ViewModels;
 using Scope.MLog.Installer.Forms.Views;
 using Scope.MLog.Api;
@@ -13,7 +15,7 @@ using static Scope.MLog.Installer.Tests.Phone;
 namespace Scope.MLog.Installer.Tests
 {
     /// <summary>
-    /// The job list's pages as the user scrolls, after a search, and across a change of user.
+    /// The job list's pages as the user scrolls, after a search, and what stays across a logout.
     /// </summary>
     [Collection(MLogServerFixture.Collection)]
     public sealed class JobListPagingTests : StartedTests
@@ -82,6 +84,7 @@ namespace Scope.MLog.Installer.Tests
             await Run(list.SearchJobsCommand, list.Search);
             Assert.Single(list.Items);
             await Open<JobDetailsPage>("jobDetails?jobId=2");
+            await WorkedOffline(work);
 
             await Run(App.Resolve<AppShellViewModel>().ExecuteLogout);
             await Wait(() => Route == "//login");
@@ -96,6 +99,33 @@ namespace Scope.MLog.Installer.Tests
             Assert.Same(list, Top.BindingContext);
             await Wait(() => list.Items.Count > 0 && !list.IsBusy);
             Assert.All(list.Items, job => Assert.Equal("J-0050", job.JobNo));
+            await Open<DashboardPage>("//main/dashboard");
+            Assert.Equal(0, dashboard.PendingSyncJobs);
+            var sync = (SynchronizedJobListViewModel)(await Open<SynchronizedJobListPage>("syncJobList")).BindingContext;
+            Assert.Empty(sync.Jobs);
+        }
+
+        [Fact]
+        public async Task SigningInAgainKeepsTheUsersOfflineWork()
+        {
+            await SignIn();
+            await WorkedOffline((WorkListViewModel)(await Open<WorkListPage>("//main/work")).BindingContext);
+            var dashboard = (DashboardViewModel)(await Open<DashboardPage>("//main/dashboard")).BindingContext;
+
+            await Run(App.Resolve<AppShellViewModel>().ExecuteLogout);
+            await SignIn();
+            await Wait(() => dashboard.PendingSyncJobs != null);
+            Assert.Equal(1, dashboard.PendingSyncJobs);
+        }
+
+        /// <summary>Stores the work list on the device and leaves one job waiting to sync, as an offline completion does.</summary>
+        static async Task WorkedOffline(WorkListViewModel work)
+        {
+            await Run(work.StoreLocalCommand);
+            var store = App.Resolve<ILocalJobService>();
+            var job = (await store.GetLocalJobs()).First();
+            job.LocalState = LocalState.Waiting_to_sync;
+            await store.UpdateLocalJob(job);
         }
     }
 }

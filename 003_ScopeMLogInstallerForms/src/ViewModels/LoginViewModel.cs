@@ -4,6 +4,7 @@ using Scope.MLog.Api.Exceptions;
 using Scope.MLog.Installer.Forms.Controls;
 using Scope.MLog.Installer.Forms.Models;
 using Scope.MLog.Installer.Forms.Services;
+using Scope.MLog.Installer.Forms.Services.LocalStorage;
 using Scope.MLog.Installer.Forms.Services.Localization;
 using Scope.MLog.Installer.Forms.Services.Notification;
 using Scope.MLog.Installer.Forms.Services.Routing;
@@ -30,6 +31,7 @@ namespace Scope.MLog.Installer.Forms.ViewModels
         public IBiometrics Biometrics { get; set; }
         public ILocalize Localize { get; set; }
         public IPushNotificationService PushNotificationService { get; set; }
+        public ILocalJobService LocalJobService { get; set; }
 
 
         private string username;
@@ -98,6 +100,15 @@ namespace Scope.MLog.Installer.Forms.ViewModels
                 await EnviromentManager.ResolveEnviroment(Username);
                 string enviromentUser = EnviromentManager.ResolveEnviromentUsername(Username);
                 await Client.Login(enviromentUser, Password);
+                // The device keeps one user's offline jobs: another user's sign-in removes them,
+                // so no page shows the previous user's jobs or sync counts.
+                var userId = Session.Instance.Self.Id;
+                if (Preferences.Get("LocalJobsUserId", userId) != userId)
+                {
+                    foreach (var job in await LocalJobService.GetLocalJobs())
+                        await LocalJobService.DeleteJob(job);
+                }
+                Preferences.Set("LocalJobsUserId", userId);
                 // Token lookup, push registration and the registration prompt run on the main
                 // thread, as the fingerprint prompt and navigation are UI work.
                 await MainThread.InvokeOnMainThreadAsync(async () =>
