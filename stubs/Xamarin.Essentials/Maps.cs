@@ -1,10 +1,13 @@
-// Stand-in for the Xamarin.Essentials package: locations, the geocoder (this device has none, so no address
-// resolves) and the maps app (opening it is written to standard output).
+// Stand-in for the Xamarin.Essentials package: locations, the geocoder (it resolves only the addresses a person gives
+// it in the JSON file named by MLOG_GEOCODER, an object of address text -> [latitude, longitude]; with no file, or an
+// address not in it, it answers nothing) and the maps app (opening it is written to standard output).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 
 namespace Xamarin.Essentials
 {
@@ -23,8 +26,16 @@ namespace Xamarin.Essentials
 
     public static class Geocoding
     {
-        public static Task<IEnumerable<Location>> GetLocationsAsync(string address) =>
-            Task.FromResult(Enumerable.Empty<Location>());
+        public static Task<IEnumerable<Location>> GetLocationsAsync(string address)
+        {
+            var file = Environment.GetEnvironmentVariable("MLOG_GEOCODER");
+            var known = string.IsNullOrEmpty(file) || address == null
+                ? new Dictionary<string, double[]>()
+                : JsonConvert.DeserializeObject<Dictionary<string, double[]>>(File.ReadAllText(file));
+            return Task.FromResult(known.FirstOrDefault(k => k.Key.Trim().Equals(address.Trim(), StringComparison.OrdinalIgnoreCase)).Value is double[] at
+                ? new[] { new Location(at[0], at[1]) }.AsEnumerable()
+                : Enumerable.Empty<Location>());
+        }
     }
 
     public enum NavigationMode

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Scope.MLog.Api;
+using Scope.MLog.Installer.Core.Models;
 using Scope.MLog.Installer.Core.Models.Enum;
 using Scope.MLog.Installer.Forms;
 using Scope.MLog.Installer.Forms.Services.LocalStorage;
@@ -153,6 +155,15 @@ namespace Scope.MLog.Installer.Tests
             Assert.Equal((today, today), (schedule.Date.Value.Date, schedule.JobDates.Last().Date.Date));
             Assert.All(schedule.JobDates, d => Assert.Equal(today.Month, d.Date.Month));
             Assert.All(schedule.Items, j => Assert.Equal(today, j.DateScheduled.Value.ToLocalTime().Date));
+            // The month's jobs read page by page: every day that has one is marked, however many there are.
+            var client = App.Resolve<IMLogClient>();
+            var month = new DateTime(today.Year, today.Month, 1);
+            var jobs = new List<Job>();
+            for (List<Job> page; (page = await client.GetInstallerJobs(scheduledFrom: month.ToUniversalTime(), scheduledTo: month.AddMonths(1).AddSeconds(-1).ToUniversalTime(), skip: jobs.Count)).Count > 0;)
+                jobs.AddRange(page);
+            var days = jobs.Select(j => j.DateScheduled.Value.ToLocalTime().Date).ToList();
+            Assert.Equal(days.Distinct().OrderBy(d => d), schedule.JobDates.SkipLast(1).Select(d => d.Date.Date).Distinct().OrderBy(d => d));
+            Assert.Equal(days.Count(d => d == today), schedule.Items.Count);
 
             await Phone.Tap("CalendarNextMonth");
             var next = today.AddMonths(1).Month;

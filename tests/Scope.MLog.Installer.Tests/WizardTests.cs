@@ -173,6 +173,23 @@ namespace Scope.MLog.Installer.Tests
         }
 
         [Fact]
+        public async Task OfflineAUnitIsStillAcceptedAfterAJobWithoutAUnitWasCompletedOffline()
+        {
+            await Open(12);
+            await Open(4);
+            Connectivity.NetworkAccess = NetworkAccess.None;
+            await Jump<StepJobCompletionViewModel>(Completion);
+            await Phone.Do(() => wizard.NextCommand.Execute(null));
+            await Phone.Wait(() => Phone.Route == "//main/dashboard/jobWizard");
+            Assert.Null((await App.Resolve<ILocalJobService>().GetLocalJob(4)).UnitNo);
+
+            await Open(12);
+            var dispatch = await Jump<StepDispatchViewModel>(UnitDispatch);
+            await Phone.Do(() => dispatch.DeviceNo = "BL218-1003");
+            await Phone.Wait(() => dispatch.NextEnabled && dispatch.ValidationMessage == null, "BL218-1003");
+        }
+
+        [Fact]
         public async Task RequiredFilesShowUploadProgressAndPhotosKeptOfflineCountToo()
         {
             await Open(12);

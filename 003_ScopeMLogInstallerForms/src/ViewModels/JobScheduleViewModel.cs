@@ -202,7 +202,7 @@ namespace Scope.MLog.Installer.Forms.ViewModels
             var endOfMonth = endDate ?? startOfMonth.AddMonths(1).AddSeconds(-1);
 
             // Bounds are built in local time and converted to UTC for the request.
-            return await MLogClient.GetInstallerJobs(scheduledFrom: startOfMonth.ToUniversalTime(), scheduledTo: endOfMonth.ToUniversalTime());
+            return await MLogClient.GetInstallerJobs(scheduledFrom: startOfMonth.ToUniversalTime(), scheduledTo: endOfMonth.ToUniversalTime(), top: 500);
         }
 
         /// <summary>

@@ -182,10 +182,10 @@ namespace Scope.MLog.Installer.Forms.ViewModels.Wizard
 			{
 				// Offline, a unit is valid when it appears in the cached list under the job's
 				// tenant, and no locally created job already uses the same number. Numbers are
-				// compared without regard to case. A null DeviceNo never matches.
+				// compared without regard to case. A null DeviceNo, or a local job without a unit, never matches.
 				var unit = allUnits.FirstOrDefault(s => s.UnitNo.Equals(DeviceNo, StringComparison.InvariantCultureIgnoreCase));
 				var localJobs = await LocalJobService.GetLocalJobs();
-				var localUnitJob = localJobs.FirstOrDefault(s => s.LocalState == LocalState.Created && s.UnitNo.Equals(DeviceNo, System.StringComparison.InvariantCultureIgnoreCase));
+				var localUnitJob = localJobs.FirstOrDefault(s => s.LocalState == LocalState.Created && string.Equals(s.UnitNo, DeviceNo, StringComparison.InvariantCultureIgnoreCase));
 
 				if (unit != null && unit.TenantId == WizardJob.TenantId && localUnitJob == null)
 				{
