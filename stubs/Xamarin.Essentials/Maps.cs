@@ -29,7 +29,7 @@ namespace Xamarin.Essentials
         public static Task<IEnumerable<Location>> GetLocationsAsync(string address)
         {
             var file = Environment.GetEnvironmentVariable("MLOG_GEOCODER");
-            var known = string.IsNullOrEmpty(file) || address == null
+            var known = string.IsNullOrEmpty(file)
                 ? new Dictionary<string, double[]>()
                 : JsonConvert.DeserializeObject<Dictionary<string, double[]>>(File.ReadAllText(file));
             return Task.FromResult(known.FirstOrDefault(k => k.Key.Trim().Equals(address.Trim(), StringComparison.OrdinalIgnoreCase)).Value is double[] at
