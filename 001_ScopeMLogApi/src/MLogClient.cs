@@ -368,9 +368,9 @@ namespace Scope.MLog.Api
             string filter = GetJobsFilter(statuses, scheduledFrom, scheduledTo);
 
             // The item count to skip is sent as the index of the page that starts there. The search
-            // text is appended without URL escaping.
+            // text is escaped, so its characters reach the server as typed.
             string url = $"installer/jobs?pageIndex={(skip + top - 1) / top}&$pageSize={top}{filter}";
-            url = !string.IsNullOrEmpty(search) ? url + $"&search={search}" : url;
+            url = !string.IsNullOrEmpty(search) ? url + $"&search={Uri.EscapeDataString(search)}" : url;
 
             return await Execute<List<Job>>(HttpMethod.Get, url);
         }

@@ -243,15 +243,12 @@ namespace MLogApi
                 .Any(field => field != null && field.IndexOf(search, StringComparison.OrdinalIgnoreCase) >= 0);
 
         /// <summary>
-        /// The client appends the search text last and without escaping, so everything after
-        /// "search=" is the text, '&amp;' and '+' included.
+        /// The search parameter's text, unescaped; null when it is missing or empty.
         /// </summary>
         static string SearchText(HttpContext ctx)
         {
-            var raw = ctx.Request.QueryString.Value ?? "";
-            var at = raw.IndexOf("&search=", StringComparison.Ordinal);
-            var text = at < 0 ? "" : Uri.UnescapeDataString(raw.Substring(at + "&search=".Length));
-            return text.Length == 0 ? null : text;
+            var text = (string)ctx.Request.Query["search"];
+            return string.IsNullOrEmpty(text) ? null : text;
         }
 
         static DateTime? Date(string value) =>
