@@ -90,17 +90,16 @@ namespace Scope.MLog.Installer.Droid
                 .SetNegativeButtonText(AppResources.Cancel) 
                 .Build();
 
-            using var dialog = new BiometricPrompt((FragmentActivity)CurrentActivity,
+            var dialog = new BiometricPrompt((FragmentActivity)CurrentActivity,
                     Executors.NewSingleThreadExecutor(),
                     new AuthCallback(onSuccess, onFailure));
 
             var ct = _cancellationTokenSource.Token;
-            // The cancellation registration is disposed as soon as Authenticate returns, and
             // Authenticate only starts the prompt; the result comes later through the callback.
-            await using (ct.Register(dialog.CancelAuthentication))
-            {
-                dialog.Authenticate(promptInfo);
-            }
+            // The dialog and the cancellation registration are kept, so CancelBiometricsScan
+            // still reaches the prompt while it is shown.
+            ct.Register(dialog.CancelAuthentication);
+            dialog.Authenticate(promptInfo);
         }
 
         /// <summary>
@@ -121,16 +120,14 @@ namespace Scope.MLog.Installer.Droid
                 .SetNegativeButtonText(AppResources.Skip) 
                 .Build();
 
-            using var dialog = new BiometricPrompt((FragmentActivity)CurrentActivity,
+            var dialog = new BiometricPrompt((FragmentActivity)CurrentActivity,
                 Executors.NewSingleThreadExecutor(),new BiometricsAuthCallback(onSuccess, onFailure, text));
 
             var ct = _cancellationTokenSource.Token;
-            await using (ct.Register(dialog.CancelAuthentication))
-            {
-                // The cipher is given to the prompt, so it can only be used after the user
-                // authenticates.
-                dialog.Authenticate(promptInfo, _cryptObjectHelper.BuildCryptoObject(CipherMode.EncryptMode));
-            }
+            ct.Register(dialog.CancelAuthentication);
+            // The cipher is given to the prompt, so it can only be used after the user
+            // authenticates.
+            dialog.Authenticate(promptInfo, _cryptObjectHelper.BuildCryptoObject(CipherMode.EncryptMode));
         }
 
         /// <summary>
@@ -155,16 +152,14 @@ namespace Scope.MLog.Installer.Droid
                 .SetNegativeButtonText(AppResources.Cancel) 
                 .Build();
 
-            using var dialog = new BiometricPrompt((FragmentActivity)CurrentActivity,
+            var dialog = new BiometricPrompt((FragmentActivity)CurrentActivity,
                 Executors.NewSingleThreadExecutor(), new BiometricsAuthCallback(onSuccess, onFailure, text));
 
             var ct = _cancellationTokenSource.Token;
-            await using (ct.Register(dialog.CancelAuthentication))
-            {
-                // The decrypt cipher is built by the helper, which must use the IV saved when the
-                // password was stored.
-                dialog.Authenticate(promptInfo, _cryptObjectHelper.BuildCryptoObject(CipherMode.DecryptMode));
-            }
+            ct.Register(dialog.CancelAuthentication);
+            // The decrypt cipher is built by the helper, which must use the IV saved when the
+            // password was stored.
+            dialog.Authenticate(promptInfo, _cryptObjectHelper.BuildCryptoObject(CipherMode.DecryptMode));
         }
 
         /// <summary>
@@ -296,8 +291,8 @@ namespace Scope.MLog.Installer.Droid
                 }
                 else
                 {
-                    // Decoded as ASCII, so only ASCII passwords come back unchanged.
-                    var password = System.Text.Encoding.ASCII.GetString(text);
+                    // Decoded as UTF-8, the encoding the password was stored in.
+                    var password = System.Text.Encoding.UTF8.GetString(text);
 
                     // Notify result
                     Device.BeginInvokeOnMainThread(() =>

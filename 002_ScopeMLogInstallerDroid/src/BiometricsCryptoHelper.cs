@@ -70,8 +70,9 @@ namespace Scope.MLog.Installer.Droid
                 if (retry)
                 {
                     // Passing false limits the rebuild to a single attempt, so a key that keeps
-                    // being invalidated throws instead of recursing forever.
-                    cipher = this.CreateCipher(false);
+                    // being invalidated throws instead of recursing forever. The rebuilt cipher
+                    // keeps the requested mode.
+                    cipher = this.CreateCipher(false, cipherMode);
                 }
                 else
                 {

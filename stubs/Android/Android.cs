@@ -392,6 +392,9 @@ namespace Android.Speech.Tts
         public ICollection<Voice> Voices { get; }
         public void SetLanguage(Java.Util.Locale locale) => Console.WriteLine($"[tts] language {locale}");
 
+        /// <summary>Unbinds the engine.</summary>
+        public void Shutdown() => Console.WriteLine("[tts] shut down");
+
         public void SetVoice(Voice voice) =>
             Console.WriteLine($"[tts] voice {voice.Locale}{(voice.Features.Contains("notInstalled") ? ", downloading its data" : "")}");
 

@@ -27,19 +27,40 @@ namespace Android.Gms.Maps.Model
         }
     }
 
+    /// <summary>A marker image: the drawable with this resource id.</summary>
+    public sealed class BitmapDescriptor : Java.Lang.Object
+    {
+        internal BitmapDescriptor(int resourceId) => ResourceId = resourceId;
+        internal int ResourceId { get; }
+    }
+
+    public static class BitmapDescriptorFactory
+    {
+        public static BitmapDescriptor FromResource(int resourceId) => new BitmapDescriptor(resourceId);
+    }
+
     public sealed class MarkerOptions : Java.Lang.Object
     {
         internal LatLng Position;
+        internal string Title;
+        internal BitmapDescriptor Icon;
         public MarkerOptions SetPosition(LatLng latlng) { Position = latlng; return this; }
+        public MarkerOptions SetTitle(string title) { Title = title; return this; }
+        public MarkerOptions SetIcon(BitmapDescriptor icon) { Icon = icon; return this; }
         public MarkerOptions Anchor(float u, float v) => this;
     }
 
     public sealed class Marker : Java.Lang.Object
     {
         readonly GoogleMap map;
-        internal Marker(GoogleMap map, MarkerOptions options) => (this.map, Position) = (map, options.Position);
+        internal Marker(GoogleMap map, MarkerOptions options) => (this.map, Position, Title, Icon) = (map, options.Position, options.Title, options.Icon?.ResourceId);
         public LatLng Position { get; }
-        public void Remove() => map.Markers.Remove(this);
+        public string Title { get; }
+
+        /// <summary>The drawable's resource id the marker is drawn with, or null for the default marker.</summary>
+        public int? Icon { get; }
+
+        public void Remove() => map.Remove(this);
 
         /// <summary>Shows the marker's info window, which the map's adapter supplies (GoogleMap.InfoWindow).</summary>
         public void ShowInfoWindow() => map.Show(this);
@@ -59,6 +80,7 @@ namespace Android.Gms.Maps
     public sealed class GoogleMap : Java.Lang.Object
     {
         IInfoWindowAdapter adapter;
+        Marker windowMarker;
 
         public event EventHandler<InfoWindowClickEventArgs> InfoWindowClick;
         public event EventHandler<MarkerClickEventArgs> MarkerClick;
@@ -76,6 +98,20 @@ namespace Android.Gms.Maps
             return marker;
         }
 
+        /// <summary>Removes every marker, and with it the info window.</summary>
+        public void Clear()
+        {
+            Markers.Clear();
+            (InfoWindow, windowMarker) = (null, null);
+        }
+
+        // A removed marker takes its info window with it.
+        internal void Remove(Marker marker)
+        {
+            Markers.Remove(marker);
+            if (marker == windowMarker) (InfoWindow, windowMarker) = (null, null);
+        }
+
         public void SetInfoWindowAdapter(IInfoWindowAdapter adapter) => this.adapter = adapter;
         public void MoveCamera(CameraUpdate update) { }
 
@@ -87,7 +123,12 @@ namespace Android.Gms.Maps
             if (!e.Handled) marker.ShowInfoWindow();
         }
 
-        internal void Show(Marker marker) => InfoWindow = adapter?.GetInfoWindow(marker) ?? adapter?.GetInfoContents(marker);
+        // The adapter draws the window; a marker removed meanwhile shows none.
+        internal void Show(Marker marker)
+        {
+            var view = adapter?.GetInfoWindow(marker) ?? adapter?.GetInfoContents(marker);
+            (InfoWindow, windowMarker) = Markers.Contains(marker) ? (view, marker) : (null, null);
+        }
 
         public interface IInfoWindowAdapter
         {
@@ -138,19 +179,25 @@ namespace Xamarin.Forms.Maps.Android
         }
 
         protected virtual void OnMapReady(GoogleMap map) { }
-        protected virtual MarkerOptions CreateMarker(Pin pin) => new MarkerOptions().SetPosition(new LatLng(pin.Position.Latitude, pin.Position.Longitude));
+        protected virtual MarkerOptions CreateMarker(Pin pin) => new MarkerOptions().SetPosition(new LatLng(pin.Position.Latitude, pin.Position.Longitude)).SetTitle(pin.Label);
 
-        // Pins may change off the main thread, and before the map is ready: the markers are then made again.
-        void OnPinsChanged(object sender, NotifyCollectionChangedEventArgs e) => MainThreadDispatcher.Post(() =>
+        /// <summary>The marker drawn for the pin, or null.</summary>
+        protected Marker GetMarkerForPin(Pin pin) => pin != null && markers.TryGetValue(pin, out var marker) ? marker : null;
+
+        readonly Dictionary<Pin, Marker> markers = new Dictionary<Pin, Marker>();
+
+        // A change on the main thread redraws the markers at once; one off it, or before the map is ready, once it is.
+        void OnPinsChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (NativeMap == null) return;
-            NativeMap.Markers.Clear();
-            AddPins();
-        });
+            if (MainThreadDispatcher.IsMainThread && NativeMap != null) AddPins();
+            else MainThreadDispatcher.Post(() => { if (NativeMap != null) AddPins(); });
+        }
 
         void AddPins()
         {
-            foreach (var pin in Element.Pins.ToList()) NativeMap.AddMarker(CreateMarker(pin));
+            NativeMap.Clear();
+            markers.Clear();
+            foreach (var pin in Element.Pins.ToList()) markers[pin] = NativeMap.AddMarker(CreateMarker(pin));
         }
     }
 }

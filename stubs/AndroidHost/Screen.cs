@@ -313,7 +313,8 @@ namespace AndroidHost
             {
                 var at = shown.Markers[i].Position;
                 var pin = map.Pins.FirstOrDefault(p => p.Position.Latitude == at.Latitude && p.Position.Longitude == at.Longitude);
-                Line($"  marker {i + 1}: {string.Join(" ", new[] { pin?.Label, pin?.Address }.Where(t => !string.IsNullOrEmpty(t)))} ({at.Latitude:0.#####}, {at.Longitude:0.#####})");
+                var icon = typeof(Scope.MLog.Installer.Droid.Resource.Drawable).GetFields().FirstOrDefault(f => f.IsLiteral && (int)f.GetRawConstantValue() == shown.Markers[i].Icon)?.Name;
+                Line($"  marker {i + 1}: {string.Join(" ", new[] { pin?.Label, pin?.Address }.Where(t => !string.IsNullOrEmpty(t)))} ({at.Latitude:0.#####}, {at.Longitude:0.#####}) {icon ?? "default"} icon");
             }
             // The info window's texts, found by the app's resource ids.
             if (shown?.InfoWindow != null)

@@ -39,23 +39,25 @@ namespace Scope.MLog.Installer.Tests
 
         static string Stored(string key) => SecureStorage.GetAsync(key).Result;
 
-        /// <summary>Signs the seed's installer in with the password, the finger answering the registration prompt.</summary>
-        static async Task<LoginViewModel> SignIn(FingerResponse finger)
+        /// <summary>Signs a seed installer in with the password, the finger answering the registration prompt.</summary>
+        static async Task<LoginViewModel> SignIn(FingerResponse finger, string username = "installer", string password = "installer123")
         {
             BiometricPrompt.Finger = finger;
-            var login = await Phone.TypeLogin("installer", "installer123");
+            var login = await Phone.TypeLogin(username, password);
             await Phone.Wait(() => Phone.Route.StartsWith("//main"));
             return login;
         }
 
-        [Fact]
-        public async Task FingerprintKeepsThePasswordEncryptedAndSignsInWithIt()
+        [Theory]
+        [InlineData("installer", "installer123")]
+        [InlineData("installer3", "pässwörd345")]
+        public async Task FingerprintKeepsThePasswordEncryptedAndSignsInWithIt(string username, string password)
         {
-            await SignIn(FingerResponse.Accept);
+            await SignIn(FingerResponse.Accept, username, password);
             Assert.True(await Until(() => Preferences.Get("IsBiometricsUnlockSetup", false) && Stored("IsBiometricsUnlockSetup|password") != null));
             var kept = Convert.FromBase64String(Stored("IsBiometricsUnlockSetup|password"));
             Assert.Equal(16, kept.Length);
-            Assert.DoesNotContain("installer123", Encoding.ASCII.GetString(kept));
+            Assert.DoesNotContain(password, Encoding.UTF8.GetString(kept));
 
             await Main.InvokeAsync(() => App.Resolve<AppShellViewModel>().Logout());
             Assert.True(await Until(() => Phone.Route == "//login"));
@@ -63,8 +65,8 @@ namespace Scope.MLog.Installer.Tests
             await Main.InvokeAsync(() => login.StartBiometricsScanForLogin());
 
             Assert.True(await Until(() => Phone.Route.StartsWith("//main")));
-            Assert.Equal(("installer", "installer123"), (login.Username, login.Password));
-            Assert.Equal("installer", Session.Instance.Self.Username);
+            Assert.Equal((username, password), (login.Username, login.Password));
+            Assert.Equal(username, Session.Instance.Self.Username);
         }
 
         [Fact]
@@ -157,13 +159,15 @@ namespace Scope.MLog.Installer.Tests
 
             var window = await Main.InvokeAsync(() =>
             {
-                shown.Markers[1].ShowInfoWindow();
+                shown.TapMarker(shown.Markers[1]);
                 return shown.InfoWindow;
             });
 
+            Assert.NotNull(window);
             string Text(int id) => window.FindViewById<TextView>(id).Text;
             Assert.Equal(("J-2", "2 Side St", "dispatch"), (Text(Resource.Id.InfoWindowTitle), Text(Resource.Id.InfoWindowSubtitle), Text(Resource.Id.InfoWindowSubtext)));
             Assert.Equal(new[] { "marker", "marker_green" }, map.CustomPins.Select(p => p.Icon));
+            Assert.Equal(new (string, int?)[] { ("J-2", Resource.Drawable.marker_green), ("J-1", Resource.Drawable.marker) }, shown.Markers.Select(m => (m.Title, m.Icon)));
         }
     }
 }

@@ -21,9 +21,8 @@ namespace Scope.MLog.Installer.Droid.Services
             // image shows up in galleries.
             string path = DownloadFile(stream, filename);
             
-            // The path is passed again as the MIME type argument, so the scanner gets no real type
-            // for the file.
-            MediaScannerConnection.ScanFile(Android.App.Application.Context, new string[] { path }, new string[] { path }, null);
+            // No MIME type is given, so the scanner takes the type from the file's extension.
+            MediaScannerConnection.ScanFile(Android.App.Application.Context, new string[] { path }, null, null);
         }
 
         [System.Obsolete]

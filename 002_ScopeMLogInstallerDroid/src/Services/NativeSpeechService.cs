@@ -47,7 +47,8 @@ namespace Scope.MLog.Installer.Droid.Services
             countryCode = country;
 
             // The engine package is named explicitly, so this service uses that engine and not the
-            // user's default one.
+            // user's default one. An engine bound by an earlier call is shut down first.
+            textToSpeech?.Shutdown();
             textToSpeech = new Android.Speech.Tts.TextToSpeech(context, this, googlePackage);
         }
 

@@ -108,7 +108,8 @@ namespace Scope.MLog.Installer.Droid.Services
 
         private bool ChannelInitialized(string channelId = CHANNEL_ID)
         {
-            return manager != null && manager.NotificationChannels.Any(s => s.Id == channelId);
+            // Before API 26 there are no channels to look up.
+            return manager != null && (int)VERSION.SdkInt >= 26 && manager.NotificationChannels.Any(s => s.Id == channelId);
         }
 
         private void SetLargeIcon(ref NotificationCompat.Builder notificationBuilder, string icon)
@@ -118,9 +119,15 @@ namespace Scope.MLog.Installer.Droid.Services
                 return;
             }
 
-            // The icon name must match a field of Resource.Drawable exactly; an unknown name makes
-            // GetField return null and the call throw.
-            int resourceId = (int)typeof(Resource.Drawable).GetField(icon).GetValue(null);
+            // The icon name must match a field of Resource.Drawable exactly; an unknown name adds
+            // no large icon, as an empty one does.
+            var field = typeof(Resource.Drawable).GetField(icon);
+            if (field == null)
+            {
+                return;
+            }
+
+            int resourceId = (int)field.GetValue(null);
             var largeIcon = BitmapFactory.DecodeResource(MainActivity.Instance.Resources, resourceId);
             notificationBuilder.SetLargeIcon(largeIcon);
         }

@@ -184,7 +184,8 @@ namespace Scope.MLog.Installer.Forms.ViewModels
                            SkipBiometricsRegistration();
                        }
                    }, 
-                    Encoding.ASCII.GetBytes(Password));
+                    // UTF-8 keeps every character of the password for the fingerprint sign-in.
+                    Encoding.UTF8.GetBytes(Password));
             }
 
             // Runs whether or not registration happened or succeeded.

@@ -63,8 +63,13 @@ namespace CustomRenderer.Droid
 
         void Marker_Clicked(object sender, GoogleMap.MarkerClickEventArgs e)
         {
-            // Marking the click handled stops the map's default click behavior for the marker.
+            // Marking the click handled stops the map's default click behavior for the marker, so
+            // the pins are redrawn with the chosen one green, then its new marker shows the info
+            // window.
             e.Handled = true;
+            var pin = GetCustomPin(e.Marker);
+            RedrawMarkers(e.Marker);
+            GetMarkerForPin(pin)?.ShowInfoWindow();
         }
 
         protected override MarkerOptions CreateMarker(Pin pin)
@@ -77,7 +82,12 @@ namespace CustomRenderer.Droid
         {
             var marker = new MarkerOptions();
             marker.SetPosition(new LatLng(pin.Position.Latitude, pin.Position.Longitude));
-
+            marker.SetTitle(pin.Label);
+            // The pin's icon names a drawable; a pin without one keeps the default marker.
+            if (pin is CustomPin customPin && !string.IsNullOrEmpty(customPin.Icon))
+            {
+                marker.SetIcon(BitmapDescriptorFactory.FromResource((int)typeof(Resource.Drawable).GetField(customPin.Icon).GetValue(null)));
+            }
 
             // Anchor at bottom centre, so the tip of the pin image sits on the coordinate.
             marker.Anchor(0.5f, 1.0f);
@@ -126,10 +136,6 @@ namespace CustomRenderer.Droid
             {
                 throw new Exception("Custom pin not found");
             }
-
-            // Redraws all pins each time an info window's contents are requested, so the chosen
-            // pin turns green and the others go back to the default icon.
-            RedrawMarkers(marker);
 
             return ReturnInfoView(myPin);
         }
