@@ -10,6 +10,7 @@ using Scope.MLog.Installer.Forms;
 using Scope.MLog.Installer.Forms.Services.LocalStorage;
 using Scope.MLog.Installer.Forms.Services.Synchronization;
 using Scope.MLog.Installer.Forms.Utility;
+using Scope.MLog.Installer.LocalStore;
 using Scope.MLog.Installer.LocalStore.Entities;
 using Xamarin.Essentials;
 using Xunit;
@@ -74,6 +75,7 @@ namespace Scope.MLog.Installer.Tests
 
             Assert.Null(await jobs.GetLocalJob(4));
             Assert.Empty(await attachments.GetAttachments(4));
+            Assert.Empty(await App.Resolve<ILocalRepository<LocalJobDeliveryAddress>>().Get());
         }
 
         [Fact]

@@ -47,6 +47,15 @@ namespace Scope.MLog.Installer.Tests
 
         JobAttachment Vehicle => details.AttachedImages.Single(a => a.FileName == "vehicle.png");
 
+        /// <summary>Runs save while the server has forgotten the sign-in: it shows the error; then signs in again.</summary>
+        async Task FailsUntilSignedInAgain(Action save)
+        {
+            fixture.Server.Reload();
+            await Phone.Do(save);
+            await Phone.Snacked(AppResources.UnhandledError);
+            await App.Resolve<IMLogClient>().Login("installer", "installer123");
+        }
+
         async Task Run(Func<JobDetailsViewModel, System.Windows.Input.ICommand> command, object parameter = null)
         {
             await Phone.Do(() => command(details).Execute(parameter));
@@ -57,6 +66,10 @@ namespace Scope.MLog.Installer.Tests
         public async Task PhotoAndFileUploadOnlineOthersAreRefusedAndOfflineTheyAreKeptOnTheDevice()
         {
             await Job2();
+            // Copies of earlier, larger files of the same names are left on the device.
+            Directory.CreateDirectory(FileSystem.CacheDirectory);
+            File.WriteAllBytes(Path.Combine(FileSystem.CacheDirectory, "photo.jpg"), new byte[10]);
+            File.WriteAllBytes(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "offline.png"), new byte[10]);
             Phone.Hand("photo.jpg");
             await Run(d => d.OpenCameraCommand);
             await Phone.Wait(() => details.AttachedImages.Count == 2);
@@ -67,6 +80,10 @@ namespace Scope.MLog.Installer.Tests
             await Run(d => d.OpenAttachmentCommand);
             await Phone.Snacked(AppResources.FileExtNotSupported);
             Assert.Equal(new[] { "photo.jpg", "report.pdf", "vehicle.png" }, await OnServer());
+            var client = App.Resolve<IMLogClient>();
+            var sent = new MemoryStream();
+            await (await client.GetAttachmentStream(2, (await client.GetInstallerJobsAttachments(2)).Single(a => a.FileName == "photo.jpg").Id)).CopyToAsync(sent);
+            Assert.Equal(3, sent.Length);
 
             Connectivity.NetworkAccess = NetworkAccess.None;
             Phone.Hand("offline.png");
@@ -74,7 +91,7 @@ namespace Scope.MLog.Installer.Tests
             await Phone.Wait(() => details.AttachedImages.Any(a => a.FileName == "offline.png"));
             var kept = (await App.Resolve<ILocalAttachmentService>().GetAttachments(2)).Single(a => a.FileName == "offline.png");
             Assert.Equal(LocalState.Pending, kept.LocalState);
-            Assert.True(File.Exists(kept.LocalPath));
+            Assert.Equal(3, new FileInfo(kept.LocalPath).Length);
             Assert.Equal(3, (await OnServer()).Length);
         }
 
@@ -85,6 +102,8 @@ namespace Scope.MLog.Installer.Tests
             await Run(d => d.OpenDescriptionEditCommand, Vehicle);
             Assert.True(details.IsDescriptionWindowOpen);
             await Phone.Do(() => details.CurrentModifiedAttch.Description = "Front view");
+            await FailsUntilSignedInAgain(() => details.UpdateDescriptionCommand.Execute(null));
+            Assert.True(details.IsDescriptionWindowOpen);
             await Run(d => d.UpdateDescriptionCommand);
             await Phone.Wait(() => !details.IsDescriptionWindowOpen);
             Assert.Equal("Front view", (await App.Resolve<IMLogClient>().GetInstallerJobsAttachments(2)).Single().Description);
@@ -142,7 +161,9 @@ namespace Scope.MLog.Installer.Tests
             Assert.Equal(new[] { 90, 180, 270, 360, 90 }, turns);
 
             await Phone.Do(() => gallery.OpenDescriptionEditCommand.Execute(null));
-            await Phone.Do(() => { gallery.CurrentImageAttachment.Description = "Plate"; gallery.UpdateDescriptionCommand.Execute(null); });
+            await FailsUntilSignedInAgain(() => { gallery.CurrentImageAttachment.Description = "Plate"; gallery.UpdateDescriptionCommand.Execute(null); });
+            Assert.True(gallery.IsDescriptionWindowOpen);
+            await Phone.Do(() => gallery.UpdateDescriptionCommand.Execute(null));
             await Phone.Wait(() => !gallery.IsDescriptionWindowOpen);
             Assert.Equal("Plate", (await App.Resolve<IMLogClient>().GetInstallerJobsAttachments(2)).Single().Description);
             await Phone.Do(() => gallery.NavigateBackCommand.Execute(null));
@@ -163,7 +184,9 @@ namespace Scope.MLog.Installer.Tests
 
             await Phone.Tap(AppResources.EditNotes);
             Assert.True(details.IsNotesWindowOpen);
-            await Phone.Do(() => { details.Item.Notes = "Keys at reception"; details.UpdateJobNotesCommand.Execute(null); });
+            await FailsUntilSignedInAgain(() => { details.Item.Notes = "Keys at reception"; details.UpdateJobNotesCommand.Execute(null); });
+            Assert.True(details.IsNotesWindowOpen);
+            await Phone.Do(() => details.UpdateJobNotesCommand.Execute(null));
             await Phone.Wait(() => !details.IsNotesWindowOpen);
             Assert.Equal("Keys at reception", (await App.Resolve<IMLogClient>().GetInstallerJobById(8)).Notes);
 

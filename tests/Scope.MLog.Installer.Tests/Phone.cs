@@ -18,7 +18,7 @@ namespace Scope.MLog.Installer.Tests
     /// <summary>Tests that each start the app MainActivity starts on a clean device.</summary>
     public abstract class StartedTests : IAsyncLifetime
     {
-        readonly MLogServerFixture fixture;
+        protected readonly MLogServerFixture fixture;
 
         protected StartedTests(MLogServerFixture fixture) => this.fixture = fixture;
 

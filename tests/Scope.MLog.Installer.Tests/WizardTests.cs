@@ -247,6 +247,7 @@ namespace Scope.MLog.Installer.Tests
             await Open(3);
             var details = Step<StepVehicleDetailsViewModel>();
             Assert.Contains("[phone] dial +27825550002", await Phone.Shown(() => Phone.Do(() => details.CallAddressCommand.Execute("+27825550002"))));
+            Assert.Contains("[phone] dial +1(555)123-4567", await Phone.Shown(() => Phone.Do(() => details.CallAddressCommand.Execute("+1 (555) 123-4567"))));
 
             var locate = await Next<StepLocateViewModel>();
             await Phone.Wait(() => locate.Map?.CustomPins?.Count == 1);

@@ -53,27 +53,27 @@ namespace Scope.MLog.Installer.Forms.Utility
         {
             // Strips whichever suffix is present, ignoring case, including "@live", which needs no
             // switch because Live is already the default. For example, "installer@Dev" becomes
-            // "installer". IndexOf cuts at the first occurrence, so "a@dev@dev" becomes "a".
+            // "installer". LastIndexOf cuts only the trailing suffix, so "a@dev@dev" becomes "a@dev".
             var rewrText = username;
 
             if (username.EndsWith("@dev", StringComparison.InvariantCultureIgnoreCase))
             {
-                rewrText = rewrText.Substring(0, rewrText.IndexOf("@dev", StringComparison.InvariantCultureIgnoreCase));
+                rewrText = rewrText.Substring(0, rewrText.LastIndexOf("@dev", StringComparison.InvariantCultureIgnoreCase));
             }
 
             if (username.EndsWith("@test", StringComparison.InvariantCultureIgnoreCase))
             {
-                rewrText = rewrText.Substring(0, rewrText.IndexOf("@test", StringComparison.InvariantCultureIgnoreCase));
+                rewrText = rewrText.Substring(0, rewrText.LastIndexOf("@test", StringComparison.InvariantCultureIgnoreCase));
             }
 
             if (username.EndsWith("@temp", StringComparison.InvariantCultureIgnoreCase))
             {
-                rewrText = rewrText.Substring(0, rewrText.IndexOf("@temp", StringComparison.InvariantCultureIgnoreCase));
+                rewrText = rewrText.Substring(0, rewrText.LastIndexOf("@temp", StringComparison.InvariantCultureIgnoreCase));
             }
 
             if (username.EndsWith("@live", StringComparison.InvariantCultureIgnoreCase))
             {
-                rewrText = rewrText.Substring(0, rewrText.IndexOf("@live", StringComparison.InvariantCultureIgnoreCase));
+                rewrText = rewrText.Substring(0, rewrText.LastIndexOf("@live", StringComparison.InvariantCultureIgnoreCase));
             }
 
             return rewrText;

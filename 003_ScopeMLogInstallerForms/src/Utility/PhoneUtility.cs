@@ -52,8 +52,9 @@ namespace Scope.MLog.Installer.Forms.Utility
         private static bool NumberIsValid(string phone)
         {
             // Accepts an optional leading plus, an optional bracketed group, digits, dashes, dots
-            // and spaces, and must end in a digit; "+1 (555) 123-4567" matches.
-            var match = Regex.Match(phone, @"^\+?(\d[\d-. ]+)?(\([\d-. ]+\))?[\d-. ]+\d$");
+            // and spaces, and must end in a digit; "+1 (555) 123-4567" matches, with or without
+            // its spaces.
+            var match = Regex.Match(phone, @"^\+?(\d[\d-. ]*)?(\([\d-. ]+\))?[\d-. ]+\d$");
             return match.Success;
         }
     }

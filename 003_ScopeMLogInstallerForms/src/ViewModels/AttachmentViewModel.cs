@@ -236,13 +236,22 @@ namespace Scope.MLog.Installer.Forms.ViewModels
         public async Task UpdateDescription()
         {
             // The server update comes first; if it throws, neither the local copy nor the list is
-            // changed.
-            await MLogClient.UpdateInstallerJobsAttachments(new AttachmentPutModel
+            // changed, the error is shown and the window stays open.
+            try
             {
-                JobId = CurrentModifiedAttch.JobId,
-                AttachmentId = CurrentModifiedAttch.Id,
-                Description = CurrentModifiedAttch.Description
-            });
+                await MLogClient.UpdateInstallerJobsAttachments(new AttachmentPutModel
+                {
+                    JobId = CurrentModifiedAttch.JobId,
+                    AttachmentId = CurrentModifiedAttch.Id,
+                    Description = CurrentModifiedAttch.Description
+                });
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+                SnackBar.Error(AppResources.UnhandledError);
+                return;
+            }
 
             var attachment = await LocalAttachmentService.GetAttachment(CurrentModifiedAttch.Id);
             if (attachment != null)
@@ -285,14 +294,14 @@ namespace Scope.MLog.Installer.Forms.ViewModels
 
                 DeleteConfirmationVisible = false;
 
-                // This reads the property again rather than attch, so a selection change during
-                // the awaits affects which list is trimmed.
-                if (CurrentModifiedAttch.IsImage)
+                // The captured attachment is removed, even if the selection changed during the
+                // awaits.
+                if (attch.IsImage)
                 {
-                    AttachedImages.Remove(CurrentModifiedAttch);
+                    AttachedImages.Remove(attch);
                     return;
                 }
-                Documents.Remove(CurrentModifiedAttch);
+                Documents.Remove(attch);
             }
             catch (Exception ex)
             {
@@ -423,10 +432,10 @@ namespace Scope.MLog.Installer.Forms.ViewModels
         async Task UploadOnline(FileResult file, string key = null, Action<UploadBytesProgress> updateProgress = null)
         {
             // The picked file is first copied into the cache directory under its own name,
-            // overwriting any earlier file with that name, and the upload reads from this copy.
+            // replacing any earlier file with that name, and the upload reads from this copy.
             var newFile = Path.Combine(FileSystem.CacheDirectory, file.FileName);
             using (var stream = await file.OpenReadAsync())
-            using (var newStream = File.OpenWrite(newFile))
+            using (var newStream = File.Create(newFile))
             {
                 await stream.CopyToAsync(newStream);
             }
@@ -462,11 +471,12 @@ namespace Scope.MLog.Installer.Forms.ViewModels
         async Task UploadLocal(FileResult file, string key = null)
         {
             // Offline files go to persistent app storage rather than the cache, so they are still
-            // there when the pending upload is synced later.
+            // there when the pending upload is synced later. An earlier file of that name is
+            // replaced whole.
             var appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
             var localPath = Path.Combine(appDataPath, file.FileName);
             using (var stream = await file.OpenReadAsync())
-            using (var newStream = File.OpenWrite(localPath))
+            using (var newStream = File.Create(localPath))
             {
                 await stream.CopyToAsync(newStream);
             }

@@ -57,12 +57,12 @@ namespace Scope.MLog.Installer.Forms.ViewModels
         });
 
         /// <summary>
-        /// Offline or while the pre-event flag is set, no page is requested; the next page starts
-        /// at the current item count.
+        /// Offline, during a pull-to-refresh or while the pre-event flag is set, no page is
+        /// requested; the next page starts at the current item count.
         /// </summary>
         public ICommand RemainingItemsThresholdReachedCommand => new Command(async () =>
         {
-            if (IsOnline && !PreEventRemainingItemsThreshold)
+            if (IsOnline && !PreEventRemainingItemsThreshold && !IsRefreshing)
                 await LoadData(Items.Count, false);
         });
 

@@ -106,16 +106,26 @@ namespace Scope.MLog.Installer.Forms.ViewModels
         });
 
         /// <summary>
-        /// If the server call throws, the window stays open and the local list is not refreshed.
+        /// If the server call throws, the error is shown, the window stays open and the local list
+        /// is not refreshed.
         /// </summary>
         private async Task UpdateDescription()
         {
-            await MLogClient.UpdateInstallerJobsAttachments(new AttachmentPutModel()
+            try
             {
-                JobId = CurrentImageAttachment.JobId,
-                AttachmentId = CurrentImageAttachment.Id,
-                Description = CurrentImageAttachment.Description
-            });
+                await MLogClient.UpdateInstallerJobsAttachments(new AttachmentPutModel()
+                {
+                    JobId = CurrentImageAttachment.JobId,
+                    AttachmentId = CurrentImageAttachment.Id,
+                    Description = CurrentImageAttachment.Description
+                });
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+                SnackBar.Error(AppResources.UnhandledError);
+                return;
+            }
 
             IsDescriptionWindowOpen = false;
 

@@ -1,3 +1,4 @@
+using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 using Scope.MLog.Api;
 using Scope.MLog.Installer.Core.Models;
@@ -95,10 +96,18 @@ namespace Scope.MLog.Installer.Forms.ViewModels
         public ICommand UpdateJobNotesCommand => new Command(new Action(async () =>
         {
             // Item.Notes is presumably bound to the editor, so the text sent is whatever the user
-            // typed; the window closes only after the save succeeds.
-            await MLogClient.UpdateInstallerJobNotes(Id, Item.Notes);
-            OnPropertyChanged(nameof(Item));
-            IsNotesWindowOpen = false;
+            // typed; the window closes only after the save succeeds, else the error is shown.
+            try
+            {
+                await MLogClient.UpdateInstallerJobNotes(Id, Item.Notes);
+                OnPropertyChanged(nameof(Item));
+                IsNotesWindowOpen = false;
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+                Controls.SnackBar.Error(AppResources.UnhandledError);
+            }
         }));
 
         public ICommand CloseEditNotesCommand => new Command(new Action(() => IsNotesWindowOpen = false));

@@ -70,13 +70,13 @@ namespace Scope.MLog.Installer.Forms.ViewModels
                     // date that was selected before the clear.
                     var oldDate = date.Value;
 
-                    // Runs off the UI thread after 50 ms, so a cleared date never stays null; the
-                    // setter re-enters itself with a non-null value.
+                    // Runs on the UI thread after 50 ms, so a cleared date never stays null; the
+                    // setter re-enters itself with a non-null value unless a new date was picked.
                     Task.Run(async () =>
                     {
                         await Task.Delay(50);
 
-                        Date = oldDate;
+                        Device.BeginInvokeOnMainThread(() => { if (date == null) Date = oldDate; });
                     });
                 }
 
@@ -283,7 +283,7 @@ namespace Scope.MLog.Installer.Forms.ViewModels
         private void SetupSelectedDate()
         {
             // If the date is not set or is in today's month, select today; otherwise the first scheduled job.
-            if (!Date.HasValue || Date.Value.Month == DateTime.Now.Month) Date = DateTime.Now;
+            if (!Date.HasValue || (Date.Value.Month == DateTime.Now.Month && Date.Value.Year == DateTime.Now.Year)) Date = DateTime.Now;
             else Date = jobs.Count > 0 ? jobs.OrderBy(s => s.DateScheduled).FirstOrDefault().DateScheduled.Value.ToLocalTime() : Date;
         }
 

@@ -256,8 +256,8 @@ namespace Scope.MLog.Installer.Forms.ViewModels
 
         private async Task<Core.Models.Job> LoadJob(int jobId, LocalJob localJob)
         {
-            // When offline without offline mode this empty job is returned as is, not null.
-            var job = new Core.Models.Job();
+            // When offline without offline mode there is no job, so the wizard reports the failure.
+            Core.Models.Job job = null;
 
             if (IsOnline)
             {

@@ -229,9 +229,10 @@ namespace Scope.MLog.Installer.Forms.ViewModels
                 SnackBar.Info(AppResources.LocalDataLoaded);
             }
 
-            InstallerJobs = new List<Job>(jobs);
+            // A later page is added to the jobs already listed, so the groups show every page.
+            InstallerJobs = skip == 0 ? new List<Job>(jobs) : InstallerJobs.Concat(jobs).ToList();
 
-            SetJobs(jobs);
+            SetJobs(InstallerJobs.ToList());
 
             return jobs;
         }

@@ -397,6 +397,14 @@ namespace Scope.MLog.Installer.Forms.Services.LocalStorage
                 await LocalUnitRepository.Delete(recUnit);
             }
 
+            // DeliveryAddress
+            var delAddress = await LocalJobDeliveryAddressRepository.Get(localJob.DeliveryAddressId);
+
+            if (delAddress != null)
+            {
+                await LocalJobDeliveryAddressRepository.Delete(delAddress);
+            }
+
             // This is false when a job is stored again, so its attachments survive the refresh.
             if (!refreshAttachments)
                 return;

@@ -397,9 +397,8 @@ namespace Scope.MLog.Installer.Forms.ViewModels.Wizard
 		}
 
         /// <summary>
-        /// This does the same as TakePhotoAsync but has no try/catch, so a failure from the picker
-        /// or the upload reaches the calling command. In that case the progress and busy reset
-        /// below is skipped.
+        /// This does the same as TakePhotoAsync without a try/catch of its own: the inner model's
+        /// PickAndShow catches and shows a failure from the picker or the upload.
         /// </summary>
         public async Task PickAndShow(PickOptions pickOptions, string key = null, Action<UploadBytesProgress> updateProgress = null)
 		{

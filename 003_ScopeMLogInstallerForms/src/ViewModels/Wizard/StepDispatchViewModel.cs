@@ -50,8 +50,8 @@ namespace Scope.MLog.Installer.Forms.ViewModels.Wizard
 			{
 				SetProperty(ref deviceNo, value);
 				// Every change starts validation without awaiting it, including each keystroke.
-				// Overlapping validations can finish out of order, and the last one to complete
-				// decides Next.
+				// Overlapping validations can finish out of order; only the one for the number
+				// still entered decides Next.
 				ValidateDeviceNo();
 			}
 		}
@@ -150,6 +150,7 @@ namespace Scope.MLog.Installer.Forms.ViewModels.Wizard
 
 		private async Task ValidateScheduledJobDeviceNo()
 		{
+			var deviceNo = DeviceNo;
 			try
 			{
                 if (string.IsNullOrEmpty(DeviceNo))
@@ -160,8 +161,10 @@ namespace Scope.MLog.Installer.Forms.ViewModels.Wizard
                 }
 
 				// A rejected device is expected to raise UnsuccessfulResponseException, whose
-				// Reason selects the message. Any other exception escapes this method.
-				await MLogClient.ValidateDevice(WizardJob.Id, DeviceNo);
+				// Reason selects the message; any other failure locks Next too.
+				await MLogClient.ValidateDevice(WizardJob.Id, deviceNo);
+				if (deviceNo != DeviceNo)
+					return;
 
 				NextEnabled = true;
 				// The job's unit number is updated only after the server accepts it.
@@ -170,13 +173,24 @@ namespace Scope.MLog.Installer.Forms.ViewModels.Wizard
 			}
 			catch (UnsuccessfulResponseException ex)
 			{
+				if (deviceNo != DeviceNo)
+					return;
 				ValidationMessage = GetValidationMessage(ex.Reason);
+				NextEnabled = false;
+			}
+			catch (Exception ex)
+			{
+				Crashes.TrackError(ex);
+				if (deviceNo != DeviceNo)
+					return;
+				ValidationMessage = AppResources.UnhandledError;
 				NextEnabled = false;
 			}
 		}
 
 		private async Task ValidateDeviceNoOffline()
 		{
+			var deviceNo = DeviceNo;
 			var allUnits = await LocalDispatchUnitService.GetUnits();
 			if (allUnits != null && allUnits.Count > 0)
 			{
@@ -186,6 +200,8 @@ namespace Scope.MLog.Installer.Forms.ViewModels.Wizard
 				var unit = allUnits.FirstOrDefault(s => s.UnitNo.Equals(DeviceNo, StringComparison.InvariantCultureIgnoreCase));
 				var localJobs = await LocalJobService.GetLocalJobs();
 				var localUnitJob = localJobs.FirstOrDefault(s => s.LocalState == LocalState.Created && string.Equals(s.UnitNo, DeviceNo, StringComparison.InvariantCultureIgnoreCase));
+				if (deviceNo != DeviceNo)
+					return;
 
 				if (unit != null && unit.TenantId == WizardJob.TenantId && localUnitJob == null)
 				{
