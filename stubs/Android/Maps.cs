@@ -60,7 +60,7 @@ namespace Android.Gms.Maps.Model
         /// <summary>The drawable's resource id the marker is drawn with, or null for the default marker.</summary>
         public int? Icon { get; }
 
-        public void Remove() => map.Remove(this);
+        public void Remove() => map.Markers.Remove(this);
 
         /// <summary>Shows the marker's info window, which the map's adapter supplies (GoogleMap.InfoWindow).</summary>
         public void ShowInfoWindow() => map.Show(this);
@@ -80,7 +80,6 @@ namespace Android.Gms.Maps
     public sealed class GoogleMap : Java.Lang.Object
     {
         IInfoWindowAdapter adapter;
-        Marker windowMarker;
 
         public event EventHandler<InfoWindowClickEventArgs> InfoWindowClick;
         public event EventHandler<MarkerClickEventArgs> MarkerClick;
@@ -102,14 +101,7 @@ namespace Android.Gms.Maps
         public void Clear()
         {
             Markers.Clear();
-            (InfoWindow, windowMarker) = (null, null);
-        }
-
-        // A removed marker takes its info window with it.
-        internal void Remove(Marker marker)
-        {
-            Markers.Remove(marker);
-            if (marker == windowMarker) (InfoWindow, windowMarker) = (null, null);
+            InfoWindow = null;
         }
 
         public void SetInfoWindowAdapter(IInfoWindowAdapter adapter) => this.adapter = adapter;
@@ -127,7 +119,7 @@ namespace Android.Gms.Maps
         internal void Show(Marker marker)
         {
             var view = adapter?.GetInfoWindow(marker) ?? adapter?.GetInfoContents(marker);
-            (InfoWindow, windowMarker) = Markers.Contains(marker) ? (view, marker) : (null, null);
+            InfoWindow = Markers.Contains(marker) ? view : null;
         }
 
         public interface IInfoWindowAdapter
