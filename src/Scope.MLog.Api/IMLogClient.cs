@@ -46,7 +46,7 @@ namespace Scope.MLog.Api
         /// <summary>
         /// Same as UploadAttachment, but progressReporter is called as the bytes are sent.
         /// </summary>
-        Task UploadAttachmentWithProgress(int jobId, string fileName, Stream stream, string mediaType, IProgress<UploadBytesProgress> progessReporter, string key = null);
+        Task UploadAttachmentWithProgress(int jobId, string fileName, Stream stream, string mediaType, IProgress<UploadBytesProgress> progressReporter, string key = null);
         Task<MProfilerUnitConnection> GetMProfilerUnitConnection(int jobId, string unitId);
         Task<List<MProfilerIncomingData>> GetMProfilerIncomingData(int jobId, string unitId, int eventCount = 1);
         Task<IList<DispatchUnit>> GetDispatchUnits();

@@ -118,7 +118,7 @@ namespace Scope.MLog.Api
                     // A non-success status throws HttpRequestException here, not
                     // UnsuccessfulResponseException as Execute does.
                     response.EnsureSuccessStatusCode();
-                    var contents = await response.Content.ReadAsStringAsync();
+                    await response.Content.ReadAsStringAsync();
                 }
             }
         }
@@ -147,20 +147,20 @@ namespace Scope.MLog.Api
         }
 
         // Has to be duplicated to use intercepted sream and progress
-        public async Task UploadAttachmentWithProgress(int jobId, string fileName, System.IO.Stream stream, string mediaType, IProgress<UploadBytesProgress> progessReporter, string key = null)
+        public async Task UploadAttachmentWithProgress(int jobId, string fileName, System.IO.Stream stream, string mediaType, IProgress<UploadBytesProgress> progressReporter, string key = null)
         {
             await HandleToken();
 
             var keyUrl = !string.IsNullOrEmpty(key) ? $"?key={key}" : "";
             string url = $"/installer/jobs/{jobId}/attachments{keyUrl}";
-            await UploadFiles(stream, fileName, url, mediaType, progessReporter);
+            await UploadFiles(stream, fileName, url, mediaType, progressReporter);
         }
 
         /// <summary>
         /// Builds the same multipart body as PostFile, then wraps it so progress is reported as it
         /// is sent.
         /// </summary>
-        private async Task UploadFiles(System.IO.Stream fileStream, string fileName, string url, string mediaType, IProgress<UploadBytesProgress> progessReporter)
+        private async Task UploadFiles(System.IO.Stream fileStream, string fileName, string url, string mediaType, IProgress<UploadBytesProgress> progressReporter)
         {
             using (var client = new HttpClient { Timeout = TimeSpan.FromSeconds(300) })
             {
@@ -182,17 +182,17 @@ namespace Scope.MLog.Api
                     client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("multipart/form-data"));
 
                     // Reports progress every 102400 bytes (4 * 1024 * 25). Sent and total are cast
-                    // to int, so a file over 2 GB would overflow. A null progessReporter throws on
+                    // to int, so a file over 2 GB would overflow. A null progressReporter throws on
                     // the first report.
-                    var progrsableStreamContent = new ProgressableStreamContent(formContent, (4 * 1024) * 25, (sent, total) =>
+                    var progressableStreamContent = new ProgressableStreamContent(formContent, (4 * 1024) * 25, (sent, total) =>
                     {
                         UploadBytesProgress progress = new UploadBytesProgress(fileName, (int)sent, (int)total);
-                        progessReporter.Report(progress);
+                        progressReporter.Report(progress);
                     });
 
-                    var response = await client.PostAsync(uri, progrsableStreamContent);
+                    var response = await client.PostAsync(uri, progressableStreamContent);
                     response.EnsureSuccessStatusCode();
-                    var contents = await response.Content.ReadAsStringAsync();
+                    await response.Content.ReadAsStringAsync();
                 }
             }
         }
@@ -277,7 +277,7 @@ namespace Scope.MLog.Api
         {
             await HandleToken(token);
 
-            var url = $"user/self";
+            var url = "user/self";
             var user = await Execute<User>(HttpMethod.Get, url);
 
             // Only CoAdmin tenants count as installers. Any other tenant type throws
@@ -357,7 +357,7 @@ namespace Scope.MLog.Api
         {
             await HandleToken();
 
-            var url = $"installer/units/dispatch";
+            var url = "installer/units/dispatch";
             return await Execute<IList<DispatchUnit>>(HttpMethod.Get, url);
         }
 
