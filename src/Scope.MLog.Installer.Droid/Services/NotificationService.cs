@@ -62,7 +62,7 @@ namespace Scope.MLog.Installer.Droid.Services
                 .SetPriority((int)NotificationPriority.High)
                 .SetAutoCancel(true)
                 .SetShowWhen(false)
-                .SetDefaults((int)0)
+                .SetDefaults(0)
                 .SetContentIntent(pendingIntent);
 
             SetBigText(notificationBuilder, notificationParams.Text);

@@ -35,11 +35,11 @@ namespace Scope.MLog.Installer.Droid.Services
                 await Task.Run(() =>
                 {
                     var hubRegistration = hub.Register(token);
-                    var registrationId = hubRegistration.PNSHandle;
+                    var pnsHandle = hubRegistration.PNSHandle;
 
                     foreach (var template in templates)
                     {
-                        hub.RegisterTemplate(registrationId, template.Name, template.Body, template.RelatedTags.ToArray());
+                        hub.RegisterTemplate(pnsHandle, template.Name, template.Body, template.RelatedTags.ToArray());
                     }
                 });
             }
