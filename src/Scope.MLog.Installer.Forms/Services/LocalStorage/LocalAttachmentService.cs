@@ -15,9 +15,7 @@ namespace Scope.MLog.Installer.Forms.Services.LocalStorage
 
         public async Task<LocalJobAttachment> GetAttachment(int id)
         {
-            var localAttachment = await LocalAttachmentRepository.Get(s => s.Id == id);
-
-            return localAttachment;
+            return await LocalAttachmentRepository.Get(s => s.Id == id);
         }
 
         /// <summary>
