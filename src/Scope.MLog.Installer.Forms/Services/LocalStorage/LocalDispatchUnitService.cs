@@ -18,11 +18,11 @@ namespace Scope.MLog.Installer.Forms.Services.LocalStorage
         /// </summary>
         public async Task StoreUnits(IList<DispatchUnit> units)
         {
-            foreach (var attachment in units)
+            foreach (var unit in units)
             {
-                var localAttachment = new LocalDispatchUnit(attachment);
+                var localUnit = new LocalDispatchUnit(unit);
 
-                await LocalDispatchUnitRepository.Insert(localAttachment);
+                await LocalDispatchUnitRepository.Insert(localUnit);
             }
         }
 

@@ -320,10 +320,10 @@ namespace Scope.MLog.Installer.Forms.Services.LocalStorage
             if (job.DeliveryAddress == null)
                 return localJob;
 
-            var lcoDelAddr = new LocalJobDeliveryAddress(job.DeliveryAddress);
-            await LocalJobDeliveryAddressRepository.Insert(lcoDelAddr);
+            var locDelAddr = new LocalJobDeliveryAddress(job.DeliveryAddress);
+            await LocalJobDeliveryAddressRepository.Insert(locDelAddr);
 
-            localJob.DeliveryAddressId = lcoDelAddr.LocalKey;
+            localJob.DeliveryAddressId = locDelAddr.LocalKey;
 
             return localJob;
         }
