@@ -24,11 +24,11 @@ namespace CustomRenderer.Droid
     public class CustomMapRenderer : MapRenderer, GoogleMap.IInfoWindowAdapter
     {
         IList<CustomPin> _customPins;
-        readonly LatLngBounds.Builder _langLatBuilder;
+        readonly LatLngBounds.Builder _latLngBuilder;
 
         public CustomMapRenderer(Context context) : base(context)
         {
-            _langLatBuilder = new LatLngBounds.Builder();
+            _latLngBuilder = new LatLngBounds.Builder();
         }
 
         protected override void OnElementChanged(ElementChangedEventArgs<Map> e)
@@ -74,8 +74,7 @@ namespace CustomRenderer.Droid
 
         protected override MarkerOptions CreateMarker(Pin pin)
         {
-            MarkerOptions marker = DrawMarker(pin);
-            return marker;
+            return DrawMarker(pin);
         }
 
         MarkerOptions DrawMarker(Pin pin)
@@ -102,9 +101,9 @@ namespace CustomRenderer.Droid
 
             // The builder is shared and only grows, so the bounds cover every pin passed in so
             // far, not just this one.
-            _langLatBuilder.Include(pinLatLng);
+            _latLngBuilder.Include(pinLatLng);
 
-            LatLngBounds bounds = _langLatBuilder.Build();
+            LatLngBounds bounds = _latLngBuilder.Build();
             // The value 10 is padding in pixels around the bounds.
             CameraUpdate cameraUpdate = CameraUpdateFactory.NewLatLngBounds(bounds, 10);
             NativeMap.MoveCamera(cameraUpdate);
