@@ -28,7 +28,7 @@ namespace Scope.MLog.Installer.Forms.ViewModels
             // Listeners clear cached job data here, before navigation, so the login page never
             // shows the previous user's data.
             MessagingCenter.Send(this, "ResetData");
-            await RoutingService.NavigateTo($"///login");
+            await RoutingService.NavigateTo("///login");
         }
     }
 }

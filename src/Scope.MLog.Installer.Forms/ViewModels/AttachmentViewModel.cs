@@ -109,8 +109,7 @@ namespace Scope.MLog.Installer.Forms.ViewModels
         public ICommand OpenAttachmentCommand =>
             new Command(async () =>
             {
-                var options = PickOptions.Default;
-                await PickAndShow(options);
+                await PickAndShow(PickOptions.Default);
             });
 
         public ICommand OpenCameraCommand =>

@@ -65,12 +65,12 @@ namespace Scope.MLog.Installer.Forms.ViewModels
             IsBusy = false;
         });
 
-        public ICommand OpenDescriptionEditCommand => new Command<JobAttachment>(new Action<JobAttachment>((attch) => 
+        public ICommand OpenDescriptionEditCommand => new Command<JobAttachment>((attch) => 
         {
             AttachmentViewModel.OpenDescriptionEditCommand.Execute(attch);
             OnPropertyChanged(nameof(CurrentModifiedAttch));
             OnPropertyChanged(nameof(IsDescriptionWindowOpen));
-        }));
+        });
 
         public ICommand UpdateDescriptionCommand => new Command(async () => 
         {
@@ -92,27 +92,27 @@ namespace Scope.MLog.Installer.Forms.ViewModels
             OnPropertyChanged(nameof(AttachedImages));
             OnPropertyChanged(nameof(Documents));
         });
-        public ICommand ShowDeleteConfirmationCommand => new Command<JobAttachment>(new Action<JobAttachment>((attch) => 
+        public ICommand ShowDeleteConfirmationCommand => new Command<JobAttachment>((attch) => 
         {
             AttachmentViewModel.ShowDeleteConfirmationCommand.Execute(attch);
             OnPropertyChanged(nameof(ConfiramtionQuestion));
             OnPropertyChanged(nameof(DeleteConfirmationVisible));
-        }));
+        });
 
-        public ICommand HideDeleteConfirmationCommand => new Command(new Action(() => 
+        public ICommand HideDeleteConfirmationCommand => new Command(() => 
         {
             AttachmentViewModel.HideDeleteConfirmationCommand.Execute(null);
              OnPropertyChanged(nameof(DeleteConfirmationVisible));
-        }));
+        });
 
         /// <summary>
         /// An async lambda passed as Action is async void, so only SyncLocalAttachment's own catch
         /// keeps a failure from escaping unobserved.
         /// </summary>
-        public ICommand UploadRetryCommand => new Command<JobAttachment>(new Action<JobAttachment>(async (attachment) =>
+        public ICommand UploadRetryCommand => new Command<JobAttachment>(async (attachment) =>
         {
             await SyncLocalAttachment(attachment);
-        }));
+        });
 
 
         public async Task DeleteAttachment()

@@ -62,7 +62,7 @@ namespace Scope.MLog.Installer.Forms.ViewModels
             set => SetProperty(ref job, value);
         }
 
-        public ICommand CallAddressCommand => new Command(new Action<object>((object number) => DialNumebr(number)));
+        public ICommand CallAddressCommand => new Command((object number) => DialNumebr(number));
 
         private async Task<MapParams> SetMapData(Job jobModel)
         {

@@ -78,7 +78,7 @@ namespace Scope.MLog.Installer.Forms.ViewModels
             Completed = jobstatus.Where(s => s.Status == JobStatus.Completed).FirstOrDefault();
         }
 
-        public ICommand OpenMapCommand => new Command(new Action(async () =>
+        public ICommand OpenMapCommand => new Command(async () =>
         {
             string jsonString = JsonConvert.SerializeObject(Item);
             // Encodes the job as UTF-16 bytes in hex so the JSON fits in a query string. Example:
@@ -86,14 +86,14 @@ namespace Scope.MLog.Installer.Forms.ViewModels
             // hex digits.
             var encodedStr = BitConverter.ToString(Encoding.Unicode.GetBytes(jsonString));
             encodedStr = encodedStr.Replace("-", "");
-            await RoutingService.NavigateTo($"jobMap?jobParam=" + encodedStr);
-        }));
+            await RoutingService.NavigateTo("jobMap?jobParam=" + encodedStr);
+        });
 
-        public ICommand CallAddressCommand => new Command(new Action<object>((object number) => DialNumebr(number)));
+        public ICommand CallAddressCommand => new Command((object number) => DialNumebr(number));
 
-        public ICommand OpenEditNotesCommand => new Command(new Action(() => IsNotesWindowOpen = true));
+        public ICommand OpenEditNotesCommand => new Command(() => IsNotesWindowOpen = true);
 
-        public ICommand UpdateJobNotesCommand => new Command(new Action(async () =>
+        public ICommand UpdateJobNotesCommand => new Command(async () =>
         {
             // Item.Notes is presumably bound to the editor, so the text sent is whatever the user
             // typed; the window closes only after the save succeeds, else the error is shown.
@@ -108,12 +108,12 @@ namespace Scope.MLog.Installer.Forms.ViewModels
                 Crashes.TrackError(ex);
                 Controls.SnackBar.Error(AppResources.UnhandledError);
             }
-        }));
+        });
 
-        public ICommand CloseEditNotesCommand => new Command(new Action(() => IsNotesWindowOpen = false));
+        public ICommand CloseEditNotesCommand => new Command(() => IsNotesWindowOpen = false);
 
-        public ICommand NavigateToWorkWizardCommand => new Command(new Action(async () =>
-            await RoutingService.NavigateTo($"jobWizard?jobId={Item.Id}"))
+        public ICommand NavigateToWorkWizardCommand => new Command(async () =>
+            await RoutingService.NavigateTo($"jobWizard?jobId={Item.Id}")
        );
 
         private void DialNumebr(object number)

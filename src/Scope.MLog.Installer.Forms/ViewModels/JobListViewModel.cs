@@ -77,10 +77,10 @@ namespace Scope.MLog.Installer.Forms.ViewModels
         public bool ScanBarcodeEnabled { get => scanBarcodeEnabled; set => SetProperty(ref scanBarcodeEnabled, value); }
         public ICommand DateFilterCommand { get; set; }
 
-        public ICommand NavigateToScheduleCommand => new Command(new Action<object>(async (obj) =>
+        public ICommand NavigateToScheduleCommand => new Command(async (obj) =>
         {
-            await NavigationService.NavigateTo($"jobSchedule");
-        }));
+            await NavigationService.NavigateTo("jobSchedule");
+        });
 
         public ICommand SearchJobsCommand => new Command<string>(async (query) =>
         {
@@ -94,7 +94,7 @@ namespace Scope.MLog.Installer.Forms.ViewModels
             return await GetFilteredData(skip, Search);
         }
 
-        public ICommand OpenBarcodeScanerCommand => new Command(new Action(async () =>
+        public ICommand OpenBarcodeScanerCommand => new Command(async () =>
         {
             try
             {
@@ -114,11 +114,11 @@ namespace Scope.MLog.Installer.Forms.ViewModels
                 IsBusy = false;
                 ScanBarcodeEnabled = true;
             }
-        }));
+        });
 
         public override async Task OnSelect(Job job)
         {
-            await NavigationService.NavigateTo($"jobDetails?jobId=" + job.Id.ToString());
+            await NavigationService.NavigateTo("jobDetails?jobId=" + job.Id.ToString());
         }
 
         async Task<List<Job>> GetFilteredData(int skip = 0, string search = "")

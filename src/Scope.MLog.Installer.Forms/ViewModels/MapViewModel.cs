@@ -142,7 +142,7 @@ namespace Scope.MLog.Installer.Forms.ViewModels
                 Address = address,
                 Type = PinType.Place,
                 Position = position,
-                InfoWindow = infoWindow ?? infoWindow
+                InfoWindow = infoWindow
             };
             // The pin goes into the view model list, the custom pin list and the map's own pins.
             pins.Add(pin);

@@ -114,8 +114,8 @@ namespace Scope.MLog.Installer.Forms.ViewModels.Wizard
                 // untouched step leaves it unchanged.
                 if ((int)CurrentPlace > 0 || (int)CurrentSide > 0)
                 {
-                    ((Job)job).InstallationPlace = (int)CurrentPlace > 0 ? CurrentPlace : ((Job)job).InstallationPlace;
-                    ((Job)job).InstallationSide = (int)CurrentSide > 0 ? CurrentSide : ((Job)job).InstallationSide;
+                    job.InstallationPlace = (int)CurrentPlace > 0 ? CurrentPlace : job.InstallationPlace;
+                    job.InstallationSide = (int)CurrentSide > 0 ? CurrentSide : job.InstallationSide;
                     await LocalJobService.UpdateLocalJob(job);
                 }
             }
@@ -128,9 +128,9 @@ namespace Scope.MLog.Installer.Forms.ViewModels.Wizard
             {
                 // When the stored value is not in the list, FirstOrDefault yields the enum's zero
                 // value, which counts as unselected.
-                CurrentPlace = Places.Where(s => s == ((Job)job).InstallationPlace).FirstOrDefault();
+                CurrentPlace = Places.Where(s => s == job.InstallationPlace).FirstOrDefault();
 
-                CurrentSide = Sides.Where(s => s == ((Job)job).InstallationSide).FirstOrDefault();
+                CurrentSide = Sides.Where(s => s == job.InstallationSide).FirstOrDefault();
             }
         }
 
