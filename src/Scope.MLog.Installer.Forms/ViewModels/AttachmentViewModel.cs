@@ -34,7 +34,7 @@ namespace Scope.MLog.Installer.Forms.ViewModels
     public class AttachmentViewModel : BaseViewModel, IAttachmentViewModel
     {
         Job job;
-        JobAttachment currentModiefiedAttch;
+        JobAttachment currentModifiedAttch;
         ObservableCollection<JobAttachment> attachedImages;
         ObservableCollection<JobAttachment> documents;
         bool isDescriptionWindowOpen;
@@ -48,8 +48,8 @@ namespace Scope.MLog.Installer.Forms.ViewModels
 
         public JobAttachment CurrentModifiedAttch
         {
-            get => currentModiefiedAttch;
-            set => SetProperty(ref currentModiefiedAttch, value);
+            get => currentModifiedAttch;
+            set => SetProperty(ref currentModifiedAttch, value);
         }
         public ObservableCollection<JobAttachment> AttachedImages
         {

@@ -129,14 +129,14 @@ namespace Scope.MLog.Installer.Forms.ViewModels
 
             IsDescriptionWindowOpen = false;
 
-            RefresgAttachmentImages();
+            RefreshAttachmentImages();
         }
 
         /// <summary>
         /// Rebuilding the collection forces bound views to redraw the edited description, then the
         /// current item is re-selected by Id; First throws if it is no longer in the list.
         /// </summary>
-        private void RefresgAttachmentImages()
+        private void RefreshAttachmentImages()
         {
             var tempAttachedImages = new ObservableCollection<JobAttachment>();
             var currentId = CurrentImageAttachment.Id;

@@ -143,9 +143,9 @@ namespace Scope.MLog.Installer.Forms.ViewModels
         }
 
 
-        public async Task PickAndShow(PickOptions @default, string key = null, Action<Api.Progress.UploadBytesProgress> updateProgress = null)
+        public async Task PickAndShow(PickOptions options, string key = null, Action<Api.Progress.UploadBytesProgress> updateProgress = null)
         {
-            await AttachmentViewModel.PickAndShow(@default, key, updateProgress);
+            await AttachmentViewModel.PickAndShow(options, key, updateProgress);
         }
 
         public async Task SyncLocalAttachment(JobAttachment jobAttachment)

@@ -62,7 +62,7 @@ namespace Scope.MLog.Installer.Forms.ViewModels
             set => SetProperty(ref job, value);
         }
 
-        public ICommand CallAddressCommand => new Command((object number) => DialNumebr(number));
+        public ICommand CallAddressCommand => new Command((object number) => DialNumber(number));
 
         private async Task<MapParams> SetMapData(Job jobModel)
         {
@@ -105,17 +105,17 @@ namespace Scope.MLog.Installer.Forms.ViewModels
             return mapParams;
         }
 
-        private void DialNumebr(object number)
+        private void DialNumber(object number)
         {
             if (number == null) return;
 
-            var phoneNumebr = number.ToString();
-            if (string.IsNullOrEmpty(phoneNumebr))
+            var phoneNumber = number.ToString();
+            if (string.IsNullOrEmpty(phoneNumber))
             {
                 Controls.SnackBar.Error(AppResources.PhoneNotValid);
                 return;
             }
-            PhoneUtility.PhoneDial(phoneNumebr);
+            PhoneUtility.PhoneDial(phoneNumber);
         }
 
         /// <summary>

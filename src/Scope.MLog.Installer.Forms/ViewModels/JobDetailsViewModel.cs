@@ -89,7 +89,7 @@ namespace Scope.MLog.Installer.Forms.ViewModels
             await RoutingService.NavigateTo("jobMap?jobParam=" + encodedStr);
         });
 
-        public ICommand CallAddressCommand => new Command((object number) => DialNumebr(number));
+        public ICommand CallAddressCommand => new Command((object number) => DialNumber(number));
 
         public ICommand OpenEditNotesCommand => new Command(() => IsNotesWindowOpen = true);
 
@@ -116,17 +116,17 @@ namespace Scope.MLog.Installer.Forms.ViewModels
             await RoutingService.NavigateTo($"jobWizard?jobId={Item.Id}")
        );
 
-        private void DialNumebr(object number)
+        private void DialNumber(object number)
         {
             if (number == null) return;
 
-            var phoneNumebr = number.ToString();
-            if (string.IsNullOrEmpty(phoneNumebr))
+            var phoneNumber = number.ToString();
+            if (string.IsNullOrEmpty(phoneNumber))
             {
                 Controls.SnackBar.Error(AppResources.PhoneNotValid);
                 return;
             }
-            PhoneUtility.PhoneDial(phoneNumebr);
+            PhoneUtility.PhoneDial(phoneNumber);
         }
     }
 }

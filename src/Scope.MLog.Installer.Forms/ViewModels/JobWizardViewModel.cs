@@ -281,7 +281,7 @@ namespace Scope.MLog.Installer.Forms.ViewModels
         /// <returns>The wizard steps.</returns>
         private List<WizradStepItem> FillWizardSteps(WizardJob job)
         {
-            var wizradStepItems = new List<WizradStepItem>();
+            var wizardStepItems = new List<WizradStepItem>();
 
             // Steps follow the StepType declaration order, so reordering the enum reorders the
             // wizard.
@@ -346,10 +346,10 @@ namespace Scope.MLog.Installer.Forms.ViewModels
                     StepContentView = ResolveStepView(step)
                 };
 
-                wizradStepItems.Add(stepItem);
+                wizardStepItems.Add(stepItem);
             }
 
-            return wizradStepItems;
+            return wizardStepItems;
         }
 
         /// <summary>

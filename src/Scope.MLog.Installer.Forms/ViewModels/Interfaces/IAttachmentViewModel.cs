@@ -61,7 +61,7 @@ namespace Scope.MLog.Installer.Forms.ViewModels.Interfaces
         /// The options are Xamarin.Essentials file picker options; key and updateProgress may be
         /// left out, as in TakePhotoAsync.
         /// </summary>
-        Task PickAndShow(PickOptions @default, string key = null, Action<UploadBytesProgress> updateProgress = null);
+        Task PickAndShow(PickOptions options, string key = null, Action<UploadBytesProgress> updateProgress = null);
 
         /// <summary>
         /// Takes no argument, so the attachment and the text it writes have to come from this

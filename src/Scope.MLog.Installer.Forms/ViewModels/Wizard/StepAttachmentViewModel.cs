@@ -500,14 +500,14 @@ namespace Scope.MLog.Installer.Forms.ViewModels.Wizard
             }
             else if (currentProgress != null)
             {
-                var currentProggresPercent = (int)(currentProgress.PercentComplete * 100);
+                var currentProgressPercent = (int)(currentProgress.PercentComplete * 100);
                 // A row is removed on the update after it was stored at 100 percent, not on the
                 // update that reaches 100. That later update is otherwise discarded.
-                if (currentProggresPercent >= 100)
+                if (currentProgressPercent >= 100)
                 {
                     PendingFiles.Remove(currentProgress);
                 }
-                else if (currentProggresPercent != newProgress)
+                else if (currentProgressPercent != newProgress)
                 {
                     currentProgress.PercentComplete = progress.PercentComplete;
                 }
