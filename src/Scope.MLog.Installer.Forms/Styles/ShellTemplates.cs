@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using Xamarin.Forms;
 
-namespace __XamlGeneratedCode__
+namespace Scope.MLog.Installer.Forms.Styles
 {
-    public partial class __Type51369eb1861e426d97810434ef2efc91 : global::Xamarin.Forms.ResourceDictionary
+    public partial class Shell : global::Xamarin.Forms.ResourceDictionary
     {
-        private sealed partial class ag
+        private sealed partial class ShellItemTemplate
         {
             internal object LoadDataTemplate()
             {
@@ -95,17 +95,17 @@ namespace __XamlGeneratedCode__
     }
 }
 
-namespace __XamlGeneratedCode__ {
+namespace Scope.MLog.Installer.Forms.Styles {
     using System.Collections.Generic;
     using Xamarin.Forms;
     using Xamarin.Forms.Internals;
 
-    public partial class __Type51369eb1861e426d97810434ef2efc91 : global::Xamarin.Forms.ResourceDictionary {
-        private sealed class ah {
+    public partial class Shell : global::Xamarin.Forms.ResourceDictionary {
+        private sealed class ShellMenuItemTemplate {
             internal object[] parentValues;
-            internal __Type51369eb1861e426d97810434ef2efc91 root;
+            internal Shell root;
 
-            public ah() {
+            public ShellMenuItemTemplate() {
             }
 
             internal object LoadDataTemplate() {
@@ -186,14 +186,14 @@ namespace __XamlGeneratedCode__ {
     }
 }
 
-namespace __XamlGeneratedCode__ {
-	public partial class __Type51369eb1861e426d97810434ef2efc91 : global::Xamarin.Forms.ResourceDictionary {
-		private sealed partial class ai
+namespace Scope.MLog.Installer.Forms.Styles {
+	public partial class Shell : global::Xamarin.Forms.ResourceDictionary {
+		private sealed partial class DeviceMenuItemTemplate
 		{
 			internal object[] parentValues;
-			internal __Type51369eb1861e426d97810434ef2efc91 root;
+			internal Shell root;
 
-			public ai() {
+			public DeviceMenuItemTemplate() {
 			}
 
 			/// <summary>
