@@ -55,7 +55,7 @@ namespace Scope.MLog.Installer.Forms.Controls
 
         public object PressParameter
         {
-            get { return (object)GetValue(PressParameterProperty); }
+            get { return GetValue(PressParameterProperty); }
             set { SetValue(PressParameterProperty, value); }
         }
     }

@@ -34,10 +34,8 @@ namespace Scope.MLog.Installer.Forms.Views
 
             await ViewModel.InitWizardAsync();
 
-            var stepItems = ViewModel.WizardStepItems;
-
             // Set after initialization so the indicator reflects the freshly loaded step list.
-            indicatorView.ItemsSource = stepItems;
+            indicatorView.ItemsSource = ViewModel.WizardStepItems;
         }
     }
 }

@@ -34,10 +34,10 @@ namespace Scope.MLog.Installer.Forms.Views
         private async void SearchBar_TextChanged(object sender, TextChangedEventArgs e)
         {
             var newValue = e.NewTextValue;
-            bool resetLimit = !string.IsNullOrEmpty(newValue) && newValue.Equals(e.OldTextValue);
+            bool isRepeatedSearchAction = !string.IsNullOrEmpty(newValue) && newValue.Equals(e.OldTextValue);
             // Clearing the search text reloads the list from offset 0, so the unfiltered jobs come
             // back without a search submit.
-            if (string.IsNullOrEmpty(newValue) && !resetLimit)
+            if (string.IsNullOrEmpty(newValue) && !isRepeatedSearchAction)
                 await ViewModel.LoadData(0, true);
         }
     }
