@@ -209,7 +209,7 @@ namespace Android.Content.Res
 namespace Android.OS
 {
     public sealed class Bundle : Java.Lang.Object { }
-    public enum BuildVersionCodes { Q = 29 }
+    public enum BuildVersionCodes { O = 26, Q = 29 }
 
     public static class Build
     {

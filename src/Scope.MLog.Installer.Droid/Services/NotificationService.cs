@@ -89,7 +89,7 @@ namespace Scope.MLog.Installer.Droid.Services
 
             // Channels exist only from API 26; on older versions nothing is created and the
             // builder ignores the channel id.
-            if ((int)VERSION.SdkInt >= 26)
+            if (VERSION.SdkInt >= Android.OS.BuildVersionCodes.O)
             {
                 var name = new Java.Lang.String(channelName);
                 var channel = new NotificationChannel(channelId, name, Android.App.NotificationImportance.Default)
@@ -109,7 +109,7 @@ namespace Scope.MLog.Installer.Droid.Services
         private bool ChannelInitialized(string channelId = CHANNEL_ID)
         {
             // Before API 26 there are no channels to look up.
-            return manager != null && (int)VERSION.SdkInt >= 26 && manager.NotificationChannels.Any(s => s.Id == channelId);
+            return manager != null && VERSION.SdkInt >= Android.OS.BuildVersionCodes.O && manager.NotificationChannels.Any(s => s.Id == channelId);
         }
 
         private void SetLargeIcon(ref NotificationCompat.Builder notificationBuilder, string icon)
