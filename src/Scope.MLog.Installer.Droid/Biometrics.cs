@@ -247,9 +247,9 @@ namespace Scope.MLog.Installer.Droid
                     {
                         // One call serves both modes: it encrypts in store mode and decrypts in
                         // read mode, according to the cipher's mode.
-                        var encryptedBytes = result.CryptoObject.Cipher.DoFinal(_text);
+                        var outputBytes = result.CryptoObject.Cipher.DoFinal(_text);
                         Android.Util.Log.Debug("BiometricsAuthCallback", "Fingerprint authentication succeeded, doFinal done.");
-                        ReportSuccess(encryptedBytes, store);
+                        ReportSuccess(outputBytes, store);
 
                         // The IV is saved after every successful operation, including decryption,
                         // so the next decrypt can rebuild the cipher.
@@ -258,12 +258,12 @@ namespace Scope.MLog.Installer.Droid
                     }
                     catch (BadPaddingException bPEx)
                     {
-                        Android.Util.Log.Error("BiometricsAuthCallback", $"Failed to encrypt the data with the generated key." + bPEx);
+                        Android.Util.Log.Error("BiometricsAuthCallback", "Failed to encrypt the data with the generated key." + bPEx);
                         ReportError();
                     }
                     catch (IllegalBlockSizeException iBSEx)
                     {
-                        Android.Util.Log.Error("BiometricsAuthCallback", $"Failed to encrypt the data with the generated key." + iBSEx);
+                        Android.Util.Log.Error("BiometricsAuthCallback", "Failed to encrypt the data with the generated key." + iBSEx);
                         ReportError();
                     }
                 }
@@ -331,7 +331,7 @@ namespace Scope.MLog.Installer.Droid
                 Android.Util.Log.Debug("BiometricsAuthCallback", error);
                 // Code 13 is treated as the user pressing the negative button, since the message
                 // text depends on the language.
-                ReportError(errMsgId == 13); //The content of the error is in the resources of os and language dependent.
+                ReportError(errMsgId == BiometricPrompt.ErrorNegativeButton); //The content of the error is in the resources of os and language dependent.
             }
 
             /// <summary>
@@ -381,7 +381,7 @@ namespace Scope.MLog.Installer.Droid
             public override void OnAuthenticationError(int errMsgId, Java.Lang.ICharSequence errString)
             {
                 // Unlike BiometricsAuthCallback, this assumes _onFailure is not null.
-                var userCancel = errMsgId == 13; //The content of the error is in the resources of os and language dependent.
+                var userCancel = errMsgId == BiometricPrompt.ErrorNegativeButton; //The content of the error is in the resources of os and language dependent.
 
                 // Notify Result
                 Device.BeginInvokeOnMainThread(() =>
